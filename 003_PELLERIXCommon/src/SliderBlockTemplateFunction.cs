@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+
+namespace PELLERIX.Common
+{
+    /// <summary>
+    /// Built in handling for creating paging/slider
+    /// </summary>
+    public class SliderBlockTemplateFunction : BlockTemplateFunction
+    {
+        public SliderBlockTemplateFunction()
+        {
+        }
+
+        /// <summary>
+        /// Handling for creating paging/slider
+        /// </summary>
+        /// <param name="subFunction">In Templates use {f:render(template:name)}, here you could only use f: instead of f.something: otherwise subFunction would have the value something</param>
+        /// <param name="parameter">All parameter-tags are inside this dictionary i.e. template=name becomes a entry "template": "name"</param>
+        /// <param name="content">All input between the template-calls i.e. all data inside {f:render(template:name)}...{/f:render}</param>
+        /// <returns>Returns the processed template-subbranch</returns>
+        public override string Resolve(string subFunction, Dictionary<string, string> parameter, Template2 content)
+        {
+            string result = "";
+
+            if (parameter.ContainsKey("base"))
+            {
+                string resolvedBase = _parentTemplate.ResolveInlines(parameter["base"]);
+
+                if (parameter.ContainsKey("current"))
+                {
+                    // Convert.ToInt32 throws on a non-numeric current page. An unparsable
+                    // itemcount, by contrast, silently gives an empty result.
+                    int current = Convert.ToInt32(_parentTemplate.ResolveInlines(parameter["current"]));
+                    if (parameter.ContainsKey("itemcount"))
+                    {
+                        int itemCount;
+                        // All of base, current and itemcount must be present, otherwise the result
+                        // is "".
+                        if (int.TryParse(_parentTemplate.ResolveInlines(parameter["itemcount"]), out itemCount))
+                        {
+                            // The default is 30 items per page. If itemsperpage is present but
+                            // unparsable, TryParse sets it to 0 rather than keeping 30.
+                            int itemsPerPage = 30;
+                            if (parameter.ContainsKey("itemsperpage"))
+                                int.TryParse(_parentTemplate.ResolveInlines(parameter["itemsperpage"]), out itemsPerPage);
+
+                            // The default is 4 links. An unparsable linkcount likewise becomes 0.
+                            int linkCount = 4;
+                            if (parameter.ContainsKey("linkcount"))
+                                int.TryParse(_parentTemplate.ResolveInlines(parameter["linkcount"]), out linkCount);
+
+                            // Labels come from the language handler keys Slider_First,
+                            // Slider_Previous, Slider_Next and Slider_Last, and each can be
+                            // overridden by its own parameter.
+                            string labelf = _parentTemplate.GetLL("Slider_First");
+                            if (parameter.ContainsKey("labelfirst"))
+                                labelf = _parentTemplate.ResolveInlines(parameter["labelfirst"]);
+                            string labelp = _parentTemplate.GetLL("Slider_Previous");
+                            if (parameter.ContainsKey("labelprevious"))
+                                labelp = _parentTemplate.ResolveInlines(parameter["labelprevious"]);
+                            string labeln = _parentTemplate.GetLL("Slider_Next");
+                            if (parameter.ContainsKey("labelnext"))
+                                labeln = _parentTemplate.ResolveInlines(parameter["labelnext"]);
+                            string labell = _parentTemplate.GetLL("Slider_Last");
+                            if (parameter.ContainsKey("labellast"))
+                                labell = _parentTemplate.ResolveInlines(parameter["labellast"]);
+
+                            // An empty onclick is passed through when the parameter is absent.
+                            string onclick = "";
+                            if (parameter.ContainsKey("onclick"))
+                                onclick = _parentTemplate.ResolveInlines(parameter["onclick"]);
+
+                            result = SliderTemplateFunction.buildSlider(resolvedBase, current, itemCount, itemsPerPage, linkCount, labelf, labelp, labeln, labell, onclick);
+                        }
+                    }
+                }
+            }
+
+            return result;
+        }
+    }
+}
