@@ -23,6 +23,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         /// </summary>
         public AttributeGroup(AttributeGroup ag) : base(ag)
         {
+            _attributeGroupID = ag._attributeGroupID;
             _name = ag._name;
             _attributeTypes = ag._attributeTypes;
         }

@@ -423,11 +423,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
             if (_attributes != null)
             {
-                foreach (Attribute a in _attributes)
+                for (int i = 0; i < _attributes.Count; i++)
                 {
-                    if (a.AttributeTypeID == attrTypeID)
+                    if (_attributes[i].AttributeTypeID == attrTypeID)
                     {
-                        _attributes.Remove(a);
+                        _attributes.RemoveAt(i);
                         return;
                     }
                 }

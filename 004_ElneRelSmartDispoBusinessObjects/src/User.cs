@@ -1,0 +1,10 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace ElneRel.SmartDispo.BusinessObjects
+{
+    [DataContract]
+    public class User : EntityBase
+    {
+    }
+}
