@@ -575,16 +575,26 @@ namespace PELLERIX.Maps
             return new UndoState(ChangedValues);
         }
 
-        public abstract string ToText();
-        public abstract void FromText(string text);
+        public virtual string ToText()
+        {
+            return null;
+        }
+        public virtual void FromText(string text)
+        {
+        }
 
-        public abstract string ToJSON(bool asFeature = true, bool asLineString=true);
+        public virtual string ToJSON(bool asFeature = true, bool asLineString=true)
+        {
+            return null;
+        }
         public virtual Feature GetJSONFeature()
         {
             return null;
         }
 
-        public abstract void FromJSON(string json);
+        public virtual void FromJSON(string json)
+        {
+        }
         public virtual void FromJSONFeature(Feature f)
         {
         }

@@ -622,8 +622,8 @@ namespace PELLERIX.Maps
                     po.addToMap(_map, false);
                 }
             }
-            // Heights between each start/end index pair are replaced by a linear ramp.
-            includeBridges(points, importantIndex);
+            // Heights between each bridge range's start/end index pair are replaced by a linear ramp.
+            includeBridges(points, bridgeIndex);
             // All elements of points must be PointObject here, or Cast throws.
             _points = points.Cast<PointObject>().ToList();
             generatePolyline();
@@ -768,7 +768,7 @@ namespace PELLERIX.Maps
         }
         public virtual void addLineAtEnd(LineObject line)
         {
-            int index = PointCount;
+            int index = PointCount - 1;
             // The first point of the appended line is skipped, since it is treated as the same
             // location as this line's last point.
             for (int i1 = 1; i1 < line._points.Count; i1++)
@@ -779,7 +779,8 @@ namespace PELLERIX.Maps
             }
             foreach (LineRange lr in line._ranges)
             {
-                // The appended ranges are offset by the point count before the append.
+                // The appended ranges are offset like its points: its skipped first point is this
+                // line's last point.
                 _ranges.Add(new LineRange(lr.Start + index, lr.End + index, lr.Type, lr.MarkerColor));
                 ChangedRanges.Add(new UndoObjectListState(UndoObjectListOperation.uoAdd, _ranges.Count - 1, lr, null));
             }
@@ -806,9 +807,9 @@ namespace PELLERIX.Maps
                 v[UndoProperties.upStart] = lr.Start;
                 v[UndoProperties.upEnd] = lr.End;
                 ChangedRanges.Add(new UndoObjectListState(UndoObjectListOperation.uoChanged, 0, lr, v));
-                // Existing ranges move up by the full point count of the prepended line.
-                lr.Start += line.PointCount;
-                lr.End += line.PointCount;
+                // Existing ranges move up by the number of points inserted.
+                lr.Start += line.PointCount - 1;
+                lr.End += line.PointCount - 1;
             }
             foreach (LineRange lr in line._ranges)
             {
@@ -957,9 +958,9 @@ namespace PELLERIX.Maps
                 // Only a changed value triggers a rebuild of the polyline.
                 if (_ProgressValue != value)
                 {
+                    _ProgressValue = value;
                     generatePolyline();
                 }
-                _ProgressValue = value;
                 OnPropertyChanged("ProgressValue");
             }
         }
@@ -1569,13 +1570,13 @@ namespace PELLERIX.Maps
                                             o.Point = ((Point3D)v.Value);
                                             break;
                                         case UndoProperties.upTime:
-                                            o.Time = ((DateTime)v.Value);
+                                            o.Time = ((DateTime?)v.Value);
                                             break;
                                         case UndoProperties.upDistance:
                                             o.Distance = ((double)v.Value);
                                             break;
                                         case UndoProperties.upSpeed:
-                                            o.Speed = ((double)v.Value);
+                                            o.Speed = ((double?)v.Value);
                                             break;
                                     }
                                 }

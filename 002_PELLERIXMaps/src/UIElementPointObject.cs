@@ -93,7 +93,7 @@ namespace PELLERIX.Maps
                 (_image as FrameworkElement).Tag = getNextTag();
                 map.addObject(_image as FrameworkElement);
             }
-            _ellipses.Add(_image);
+            _ellipses.Add(_image as FrameworkElement);
         }
 
         public override void removeFromMap(Map map)
