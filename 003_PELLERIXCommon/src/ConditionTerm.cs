@@ -124,7 +124,7 @@ namespace PELLERIX.Common
                 }
                 if (tVal == typeof(UInt32))
                 {
-                    return (Int32)(UInt32)val;
+                    return (UInt32)val;
                 }
                 if (tVal == typeof(Int16))
                 {
@@ -187,7 +187,7 @@ namespace PELLERIX.Common
                 }
                 if (tVal == typeof(UInt32))
                 {
-                    return (Int32)(UInt32)val;
+                    return (UInt32)val;
                 }
                 if (tVal == typeof(Int16))
                 {
@@ -323,7 +323,7 @@ namespace PELLERIX.Common
             {
                 return tmpl.ResolveInline(tmpl.ReadInlineFunction(value));
             }
-            else if (value.Contains('{'))
+            else if (value.Contains("{"))
             {
                 // This check comes before the quote checks, so a quoted literal containing '{',
                 // such as 'x{y}', is resolved as a template string with its quotes kept.
@@ -343,7 +343,7 @@ namespace PELLERIX.Common
                 // Only text containing '.' is tried as a double, so "5.0" becomes the double 5
                 // while "5" falls to the Int64 branch. Text with '.' that is not a number, such as
                 // a.b, is returned as is, without the keyword checks.
-                if (value.Contains('.'))
+                if (value.Contains("."))
                 {
                     double dv = 0;
                     if (double.TryParse(value,
@@ -512,7 +512,7 @@ namespace PELLERIX.Common
                     {
                         object lv = ResolveInline(Left.Value, tmpl);
                         object rv = ResolveInline(Right.Value, tmpl);
-                        if (lv is Int32 || lv is UInt32 || lv is Int16 || lv is UInt16 || lv is byte || lv is sbyte)
+                        if (lv is Int32 || lv is UInt32 || lv is Int16 || lv is UInt16 || lv is byte || lv is sbyte || lv is Enum)
                         {
                             return AsInteger(lv) != AsInteger(rv);
                         }
@@ -714,7 +714,7 @@ namespace PELLERIX.Common
             int actPos = 0;
             // One enclosing pair of parentheses is removed per call. This is how a bracket-group
             // token is unpacked when it is parsed again as a side.
-            if (cond[0] == '(' && cond[cond.Length - 1] == ')')
+            if (cond[0] == '(' && readClosure(cond, 0) == cond)
             {
                 cond = cond.Substring(1, cond.Length - 2);
             }
@@ -767,10 +767,10 @@ namespace PELLERIX.Common
                     continue;
                 }
             }
-            // The text after the last token is the final operand; it is not trimmed here.
-            if (actPos < cond.Length)
+            // The text after the last token is the final operand, trimmed like the others.
+            if (actPos < cond.Length && cond.Substring(actPos).Trim() != "")
             {
-                lstCond.Add(cond.Substring(actPos));
+                lstCond.Add(cond.Substring(actPos).Trim());
             }
             if (lstCond.Count > 0)
             {
