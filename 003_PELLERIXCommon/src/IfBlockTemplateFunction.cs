@@ -38,10 +38,9 @@ namespace PELLERIX.Common
                     int test = commandString.IndexOf("<f:", doublePoint);
                     if (test > -1)
 					{
-                        // The tag counts only when at least one character comes before it and all
-                        // of those characters are whitespace. Otherwise the scan ends and both
-                        // branches stay empty.
-                        if (test > 0 && commandString.Substring(0, test).Trim() == "")
+                        // The tag counts only when all characters before it are whitespace.
+                        // Otherwise the scan ends and both branches stay empty.
+                        if (commandString.Substring(0, test).Trim() == "")
 						{
                             if (commandString.Substring(test, "<f:then".Length) == "<f:then")
                             {
@@ -69,7 +68,7 @@ namespace PELLERIX.Common
                                             // Removes the consumed then block and restarts at
                                             // position 0, so the following else check looks at
                                             // what comes after it.
-                                            commandString = commandString.Substring(i + startTag.Length + 2);
+                                            commandString = commandString.Substring(i + endTag.Length);
                                             test = 0;
                                             doublePoint = 0;
                                             break;
@@ -105,7 +104,7 @@ namespace PELLERIX.Common
                                         if (treeCount == 0)
                                         {
                                             result2 = commandString.Substring(endPosition + 1, i - (endPosition + 1));
-                                            commandString = commandString.Substring(i + startTag.Length + 2);
+                                            commandString = commandString.Substring(i + endTag.Length);
                                             test = 0;
                                             doublePoint = 0;
                                             break;

@@ -646,12 +646,12 @@ namespace PELLERIX.Common
                         int _loops = 1;
                         for(int i = fstop; i < _content.Length; i++)
                         {
-                            if (_content.Substring(i, endFunc.Length) == endFunc)
+                            if (i + endFunc.Length <= _content.Length && _content.Substring(i, endFunc.Length) == endFunc)
                             {
                                 _loops--;
                                 
                             }
-                            else if (_content.Substring(i, func.Length) == func)
+                            else if (i + func.Length < _content.Length && _content.Substring(i, func.Length) == func && (_content[i + func.Length] == '>' || char.IsWhiteSpace(_content[i + func.Length])))
                             {
                                 _loops++;
                             }
@@ -677,7 +677,7 @@ namespace PELLERIX.Common
                                     f.ParentTemplate = this;                                
                                     // The block function's result is appended as-is and is not
                                     // scanned for placeholders again.
-                                    output += f.Resolve(outputFunction, ReadFunctionParameter(_content.Substring(_content.IndexOf(' '), fstop - funcName.Length)), subblock);                            
+                                    output += f.Resolve(outputFunction, ReadFunctionParameter(_content.Substring(func.Length, fstop - func.Length)), subblock);                            
                                 }
 
                                 // Skips past the closing tag, whose length is func.Length + 2 (for
