@@ -38,8 +38,8 @@ namespace PELLERIX.Tests.BusinessObjects
     {
         readonly CountingDatabaseHelper db = new CountingDatabaseHelper();
 
-        public BusinessObjectsTests() { Common.DatabaseHelper = db; }
-        public void Dispose() { Common.DatabaseHelper = null; }
+        public BusinessObjectsTests() { ElneRel.SmartDispo.BusinessObjects.Common.DatabaseHelper = db; }
+        public void Dispose() { ElneRel.SmartDispo.BusinessObjects.Common.DatabaseHelper = null; }
 
         [Fact]
         public void EntityLoadsAttributesDocumentsAndUsersOnce()
