@@ -429,8 +429,8 @@ namespace PELLERIX.Maps
                             loc.EntityType = Helper.getElementValue(location, "EntityType", false);
                             XmlElement addr = Helper.getElement(location, "Address", false);
                             loc.AddressLine = Helper.getElementValue(addr, "AddressLine", false);
-                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDisctict", false);
-                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDisctict2", false);
+                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDistrict", false);
+                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDistrict2", false);
                             loc.CountryRegion = Helper.getElementValue(addr, "CountryRegion", false);
                             loc.FormattedAddress = Helper.getElementValue(addr, "FormattedAddress", false);
                             loc.Locality = Helper.getElementValue(addr, "Locality", false);
@@ -627,8 +627,8 @@ namespace PELLERIX.Maps
                             loc.EntityType = Helper.getElementValue(location, "EntityType", false);
                             XmlElement addr = Helper.getElement(location, "Address", false);
                             loc.AddressLine = Helper.getElementValue(addr, "AddressLine", false);
-                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDisctict", false);
-                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDisctict2", false);
+                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDistrict", false);
+                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDistrict2", false);
                             loc.CountryRegion = Helper.getElementValue(addr, "CountryRegion", false);
                             loc.FormattedAddress = Helper.getElementValue(addr, "FormattedAddress", false);
                             loc.Locality = Helper.getElementValue(addr, "Locality", false);
@@ -832,8 +832,8 @@ namespace PELLERIX.Maps
                             loc.EntityType = Helper.getElementValue(location, "EntityType", false);
                             XmlElement addr = Helper.getElement(location, "Address", false);
                             loc.AddressLine = Helper.getElementValue(addr, "AddressLine", false);
-                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDisctict", false);
-                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDisctict2", false);
+                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDistrict", false);
+                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDistrict2", false);
                             loc.CountryRegion = Helper.getElementValue(addr, "CountryRegion", false);
                             loc.FormattedAddress = Helper.getElementValue(addr, "FormattedAddress", false);
                             loc.Locality = Helper.getElementValue(addr, "Locality", false);
@@ -1026,8 +1026,8 @@ namespace PELLERIX.Maps
                             loc.EntityType = Helper.getElementValue(location, "EntityType", false);
                             XmlElement addr = Helper.getElement(location, "Address", false);
                             loc.AddressLine = Helper.getElementValue(addr, "AddressLine", false);
-                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDisctict", false);
-                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDisctict2", false);
+                            loc.AdminDistrict = Helper.getElementValue(addr, "AdminDistrict", false);
+                            loc.AdminDistrict2 = Helper.getElementValue(addr, "AdminDistrict2", false);
                             loc.CountryRegion = Helper.getElementValue(addr, "CountryRegion", false);
                             loc.FormattedAddress = Helper.getElementValue(addr, "FormattedAddress", false);
                             loc.Locality = Helper.getElementValue(addr, "Locality", false);

@@ -2,7 +2,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Collections.Generic;
 using PELLERIX.Maps;
-using PELLERIX.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System;
