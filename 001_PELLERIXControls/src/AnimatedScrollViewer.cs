@@ -17,7 +17,7 @@ namespace PELLERIX.Controls
         /// here, so assigning the value the property already holds does not scroll.
         /// </summary>
         public static DependencyProperty CurrentVerticalOffsetProperty = DependencyProperty.Register("CurrentVerticalOffset", typeof(Double), typeof(AnimatedScrollViewer), new PropertyMetadata(OnVerticalChanged));
-        public static DependencyProperty CurrentHorizontalOffsetProperty = DependencyProperty.Register("CurrentHorizontalOffsetOffset", typeof(Double), typeof(AnimatedScrollViewer), new PropertyMetadata(OnHorizontalChanged));
+        public static DependencyProperty CurrentHorizontalOffsetProperty = DependencyProperty.Register("CurrentHorizontalOffset", typeof(Double), typeof(AnimatedScrollViewer), new PropertyMetadata(OnHorizontalChanged));
         public static DependencyProperty MaxVerticalOffsetProperty = DependencyProperty.Register("MaxVerticalOffset", typeof(Double), typeof(AnimatedScrollViewer), new PropertyMetadata(100.0));
 
         private static void OnVerticalChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

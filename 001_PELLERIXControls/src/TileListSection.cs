@@ -215,6 +215,9 @@ namespace PELLERIX.Controls
 
 			Content = _contentGrid;
 
+			MouseLeftButtonUp += TileListSection_MouseLeftButtonUp;
+			DataContextChanged += TileListSection_DataContextChanged;
+
 			// Pushes every Expanded change to the data item's member named by ExpandedMember.
 			// OneWayToSource means the section never reads that member back, so a section always
 			// starts expanded.

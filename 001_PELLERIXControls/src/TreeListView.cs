@@ -14,7 +14,7 @@ namespace PELLERIX.Controls {
                 "AllowsColumnReorder",
                 typeof(bool),
                 typeof(TreeListView),
-                new UIPropertyMetadata(null)
+                new UIPropertyMetadata(false)
             );
 
             ColumnsProperty = DependencyProperty.Register(

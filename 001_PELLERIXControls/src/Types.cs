@@ -5,6 +5,6 @@ namespace PELLERIX.Controls
     /// Off is the default (zero); reordering members renumbers every value.
     /// </summary>
     public enum IndicatorWarningLight { Off, Green, Orange, Red }
-    public enum IndicatorConfigMode { TimeoutOnOff, WarningValue, WarningValueWithTimeout, OverLimitWarning, WarningValueLow, WarningValueLowWithTimeout, UnderLimitWarning }
+    public enum IndicatorConfigMode { TimeoutOnOff, WarningValue, WarningValueWithTimeout, OverLimitWarning, WarningValueLow, WarningValueLowWithTimeout, UnderLimitWarning, Unspecific }
     public enum IndicatorColor { Red, Green, Orange, Blue }
 }

@@ -155,7 +155,7 @@ namespace PELLERIX.Controls
 			if (_touchPoints.Count >= 1)
 			{
 				TouchPointTracking touchPointTracking = _touchPoints[0];
-				vScroller.Value -= touchPointTracking.PositionDiff.X;
+				vScroller.Value -= touchPointTracking.PositionDiff.Y;
 
 				UpdateContent();
 			}

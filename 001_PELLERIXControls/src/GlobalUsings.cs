@@ -1,0 +1,10 @@
+global using System;
+global using System.Collections.Generic;
+global using System.Windows;
+global using System.Windows.Controls;
+global using System.Windows.Documents;
+global using System.Windows.Markup;
+global using System.Windows.Media;
+global using System.Windows.Media.Imaging;
+global using System.Windows.Threading;
+global using NotifyBase = PELLERIX.Common.PropertyNotifyBase;
