@@ -33,7 +33,8 @@ namespace Stubs.MapServices
 
         /// <summary>
         /// Starts the listener and registers the prefixes on the first call; later calls return
-        /// the running instance. The places file is read from beside this assembly.
+        /// the running instance. The places file is read from beside this assembly (its CodeBase, as test runners may run a
+        /// shadow copy).
         /// </summary>
         public static MapServices Start()
         {
@@ -41,7 +42,7 @@ namespace Stubs.MapServices
             {
                 if (_instance == null)
                 {
-                    string dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    string dir = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                     MapServices s = new MapServices();
                     s.Places = Places.Load(Path.Combine(dir, "places.txt"));
                     s.Port = FreePort();
@@ -86,6 +87,10 @@ namespace Stubs.MapServices
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.CreateDefault(new Uri(_local + uri.AbsoluteUri.Substring(_base.Length)));
                 request.Proxy = null;
+                // The callers never close their responses; without keep-alive and with no
+                // connection limit a held response does not block the next request.
+                request.KeepAlive = false;
+                request.ServicePoint.ConnectionLimit = int.MaxValue;
                 return request;
             }
         }
