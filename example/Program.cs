@@ -5,12 +5,16 @@ using System.Text;
 using System.Xml;
 using ElneRel.SmartDispo.BusinessObjects;
 using PELLERIX.Common;
+using PELLERIX.Maps;
+using Stubs.MapServices;
+using WMGeo;
+using Location = PELLERIX.Maps.Location;
 
 namespace PELLERIX.Example
 {
     /// <summary>
     /// A short tour of the libraries: a text template, a delivery written as XML, and geocoding
-    /// against the local map services stand-in.
+    /// against the local map services stand-in (stubs/MapServices).
     /// </summary>
     class Program
     {
@@ -38,6 +42,14 @@ namespace PELLERIX.Example
                 new DataContractSerializer(typeof(Delivery)).WriteObject(writer, delivery);
             Console.WriteLine(xml);
             Console.WriteLine();
+
+            MapServices.Start();
+            Map.MapQuestKey = "example-key";
+            RestServices.Backend = RestServiceBackend.rsbMapQuest;
+            foreach (Location found in RestServices.Geocode(RestServices.CurrentBackendKey, "en-US", "Marienplatz"))
+                Console.WriteLine("Geocoded: " + found.Name + " at " + found.Point.Y + ", " + found.Point.X);
+            Location nearest = RestServices.ReverseGeocode(RestServices.CurrentBackendKey, "en-US", new Point2D(7.44, 46.95));
+            Console.WriteLine("Reverse geocoded 46.95, 7.44: " + (nearest == null ? "nothing" : nearest.Name));
         }
     }
 }
