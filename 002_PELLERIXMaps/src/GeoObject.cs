@@ -478,11 +478,13 @@ namespace PELLERIX.Maps
         public virtual void addToMap(Map map, bool sortObjects )
         {
             _map = map;
+            if (map != null) map.registerObject(this);
         }
 
         public virtual void removeFromMap(Map map)
         {
             _map = null;
+            if (map != null) map.unregisterObject(this);
         }
 
         /// <summary>

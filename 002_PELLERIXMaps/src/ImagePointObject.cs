@@ -42,6 +42,7 @@ namespace PELLERIX.Maps
                     return;
                 _ellipses.Clear();
                 _map = map;
+                map.registerObject(this);
                 // With no image source, the object is not placed and stays out of _ellipses.
                 if (_image == null || _image.Source == null)
                     return;

@@ -123,6 +123,7 @@ namespace PELLERIX.Maps
             }
 
             _map = map;
+            map.registerObject(this);
 
             // An explicit Label takes precedence. tmpLabel is only created the first time the
             // object is added with no label.
@@ -175,6 +176,7 @@ namespace PELLERIX.Maps
             }
 
             _map = null;
+            map.unregisterObject(this);
         }
 
         public override void updateGeometry(Map map)

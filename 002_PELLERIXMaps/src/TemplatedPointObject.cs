@@ -86,6 +86,8 @@ namespace PELLERIX.Maps
             {
                 return;
             }
+            _map = map;
+            map.registerObject(this);
 
             _ellipses.Clear();
 

@@ -75,6 +75,7 @@ namespace PELLERIX.Maps
 
             _ellipses.Clear();
             _map = map;
+            map.registerObject(this);
 
             // _map and the cleared element list are set first, so an object without a label still
             // belongs to this map but shows nothing.
@@ -151,6 +152,7 @@ namespace PELLERIX.Maps
             map.removeObject(fillPath);
             map.removeObject(_label);
             _map = null;
+            map.unregisterObject(this);
         }
 
         public override void updateGeometry(Map map)

@@ -66,6 +66,8 @@ namespace PELLERIX.Maps
         public override void addToMap(Map map, Boolean sortObjects)
         {
             if (map == null) return;
+            _map = map;
+            map.registerObject(this);
 
             _ellipses.Clear();
 
