@@ -44,11 +44,12 @@ namespace PELLERIX.Example
             Console.WriteLine();
 
             MapServices.Start();
-            Map.MapQuestKey = "example-key";
+            // The key is handed over directly: Map, which holds the keys, is a WPF control that Mono
+            // cannot load.
             RestServices.Backend = RestServiceBackend.rsbMapQuest;
-            foreach (Location found in RestServices.Geocode(RestServices.CurrentBackendKey, "en-US", "Marienplatz"))
+            foreach (Location found in RestServices.Geocode("example-key", "en-US", "Marienplatz"))
                 Console.WriteLine("Geocoded: " + found.Name + " at " + found.Point.Y + ", " + found.Point.X);
-            Location nearest = RestServices.ReverseGeocode(RestServices.CurrentBackendKey, "en-US", new Point2D(7.44, 46.95));
+            Location nearest = RestServices.ReverseGeocode("example-key", "en-US", new Point2D(7.44, 46.95));
             Console.WriteLine("Reverse geocoded 46.95, 7.44: " + (nearest == null ? "nothing" : nearest.Name));
         }
     }

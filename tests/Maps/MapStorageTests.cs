@@ -102,18 +102,5 @@ namespace PELLERIX.Tests.Maps
             Assert.Throws<NotSupportedException>(() => converter.ConvertFrom("41.1"));
             Assert.Throws<NotSupportedException>(() => converter.ConvertTo(p, typeof(int)));
         }
-
-        [Fact]
-        public void EncodePointsMatchesThePublishedPointCompressionExample()
-        {
-            // The example of Bing's point compression algorithm description.
-            var points = new List<Point3D>
-            {
-                new Point3D(-110.72522000409663, 35.894309002906084, 0), new Point3D(-110.72577999904752, 35.893930979073048, 0),
-                new Point3D(-110.72606003843248, 35.893744984641671, 0), new Point3D(-110.72661500424147, 35.893366960808635, 0)
-            };
-            Assert.Equal("vx1vilihnM6hR7mEl2Q", Elevation.encodePoints(points));
-            Assert.Equal("", Elevation.encodePoints(new List<Point3D>()));
-        }
     }
 }

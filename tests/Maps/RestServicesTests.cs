@@ -14,9 +14,6 @@ namespace PELLERIX.Tests.Maps
         public MapServicesFixture()
         {
             MapServices.Start();
-            Map.BingMapsKey = "bing-key";
-            Map.MapQuestKey = "mapquest-key";
-            Map.GeoFabrikSearchKey = "geofabrik-key";
         }
     }
 
@@ -29,10 +26,12 @@ namespace PELLERIX.Tests.Maps
         static readonly Point2D Zurich = new Point2D(8.5403, 47.3779);
         static readonly Point2D Bern = new Point2D(7.4441, 46.9468);
 
+        // Map, which holds the keys RestServices.CurrentBackendKey reads, is a WPF control and
+        // does not load under Mono, so the tests hand the services a key themselves.
         static string Key(RestServiceBackend backend)
         {
             RestServices.Backend = backend;
-            return RestServices.CurrentBackendKey;
+            return "test-key";
         }
 
         [Theory]
@@ -109,23 +108,6 @@ namespace PELLERIX.Tests.Maps
             // Without a key the service answers 401.
             Assert.Empty(RestServices.Geocode("", "de-DE", "Marienplatz"));
             Assert.Null(RestServices.ReverseGeocode("", "de-DE", Bern));
-        }
-
-        [Fact]
-        public void CurrentBackendKeyPrefersTheBingSessionKey()
-        {
-            Assert.Equal("bing-key", Key(RestServiceBackend.rsbBing));
-            Map.BingSessionKey = "session-key";
-            try
-            {
-                Assert.Equal("session-key", Key(RestServiceBackend.rsbBing));
-            }
-            finally
-            {
-                Map.BingSessionKey = null;
-            }
-            Assert.Equal("mapquest-key", Key(RestServiceBackend.rsbMapQuest));
-            Assert.Equal("geofabrik-key", Key(RestServiceBackend.rsbGeofabrik));
         }
 
         [Fact]
