@@ -61,11 +61,6 @@ namespace PELLERIX.Maps
         private bool _viewInitialized;
         private Point _dragPosition;
 
-        static Map()
-        {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(Map), new FrameworkPropertyMetadata(typeof(Map)));
-        }
-
         /// <summary>
         /// The tiles are drawn by a MapPanel on its 360-unit canvas, placed in the view by its
         /// transforms; the shapes of the map objects lie on ObjectCanvas above it, in view pixels.

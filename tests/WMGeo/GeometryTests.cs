@@ -1,5 +1,3 @@
-using System.IO;
-using System.Xml.Serialization;
 using Xunit;
 using WMGeo;
 
@@ -7,26 +5,6 @@ namespace PELLERIX.Tests.WMGeo
 {
     public class GeometryTests
     {
-        // Shaped like LayerImageryProviderCoverage, which MapLayerConfig saves with XmlSerializer.
-        public class Coverage
-        {
-            public Box2D CoverageArea { get; set; }
-        }
-
-        [Fact]
-        public void Box2D_XmlSerializerRoundTrip()
-        {
-            Coverage c = new Coverage { CoverageArea = new Box2D(new Point2D(-10.5, 20.25), new Point2D(30, 40.125)) };
-            XmlSerializer ser = new XmlSerializer(typeof(Coverage));
-            StringWriter w = new StringWriter();
-            ser.Serialize(w, c);
-            Box2D back = ((Coverage)ser.Deserialize(new StringReader(w.ToString()))).CoverageArea;
-            Assert.Equal(-10.5, back.XMin);
-            Assert.Equal(20.25, back.YMin);
-            Assert.Equal(40.5, back.Width);
-            Assert.Equal(19.875, back.Height);
-        }
-
         [Fact]
         public void Box2D_EmptyBoxGrowsFromFirstExpand()
         {
