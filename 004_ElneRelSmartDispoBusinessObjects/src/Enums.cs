@@ -28,6 +28,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
     public enum AttributeValueFormats
     {
+        avfInvalid = 0
     }
 
     public enum DeliveryType
@@ -37,6 +38,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
 
     public enum HistoryMessageTypes
     {
+        hmtInvalid = 0
     }
 
     /// <summary>
@@ -44,6 +46,24 @@ namespace ElneRel.SmartDispo.BusinessObjects
     /// </summary>
     public enum ResourceTypes
     {
+        rtInvalid = 0,
+        rtAsset,
+        rtAssetType,
+        rtAttribute,
+        rtCategory,
+        rtConfiguration,
+        rtLocation,
+        rtTracker,
+        rtTrackerMessage,
+        rtTrackerType,
+        rtUser,
+        rtLog,
+        rtUserGroup,
+        rtDocument,
+        rtAttributeGroup,
+        rtPlanning,
+        rtOrder,
+        rtDeliveryNote
     }
 
     public enum LicenseFeatures

@@ -182,16 +182,21 @@ namespace PELLERIX.Tests.BusinessObjects
             Assert.Equal(6, new Category(node).Assets[0].AssetID);
         }
 
+        static T RoundTrip<T>(T value)
+        {
+            var serializer = new DataContractSerializer(typeof(T));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, value);
+            stream.Position = 0;
+            return (T)serializer.ReadObject(stream);
+        }
+
         [Fact]
-        public void DeliveryWithItemsSurvivesADataContractRoundTrip()
+        public void EntitiesSurviveADataContractRoundTrip()
         {
             var d = new Delivery { DeliveryID = 1, Name = "Load", SourceLocationID = 2, SourceAddress = new Address() };
             d.DeliveryItems.Add(new DeliveryItem { DeliveryItemID = 3, Amount = 4, Comment = "c" });
-            var serializer = new DataContractSerializer(typeof(Delivery));
-            var stream = new MemoryStream();
-            serializer.WriteObject(stream, d);
-            stream.Position = 0;
-            var back = (Delivery)serializer.ReadObject(stream);
+            var back = RoundTrip(d);
             Assert.Equal(1, back.DeliveryID);
             Assert.Equal("Load", back.Name);
             Assert.Equal(2, back.SourceLocationID);
@@ -199,6 +204,18 @@ namespace PELLERIX.Tests.BusinessObjects
             Assert.Equal("c", back.DeliveryItems.Single().Comment);
             Assert.Equal(4, back.DeliveryItems.Single().Amount);
             Assert.Equal("db", back.Attributes.Single().TextAttribute);
+
+            var type = RoundTrip(new AttributeType { AttributeTypeID = 50, Name = "Weight", DataType = AttributeDataTypes.adtDouble });
+            Assert.Equal(50, type.AttributeTypeID);
+            Assert.Equal("Weight", type.Name);
+            Assert.Equal(AttributeDataTypes.adtDouble, type.DataType);
+
+            var history = RoundTrip(new History { HistoryID = 5, Message = "gate opened", ResourceType = ResourceTypes.rtDeliveryNote, ResourceID = 7 });
+            Assert.Equal(5, history.HistoryID);
+            Assert.Equal("gate opened", history.Message);
+            Assert.Equal(ResourceTypes.rtDeliveryNote, history.ResourceType);
+            Assert.Equal("Lieferschein", ElneRel.SmartDispo.BusinessObjects.Common.ResourceTypeStrings[(int)history.ResourceType]);
+            Assert.Equal(7, history.ResourceID);
         }
     }
 
