@@ -232,6 +232,8 @@ namespace PELLERIX.Maps
                 }
                 index++;
             }
+            generatePolyline();
+            updateGeometry(_map);
             this.GeoChanged = true;
         }
         #endregion

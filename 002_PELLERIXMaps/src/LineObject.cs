@@ -960,6 +960,7 @@ namespace PELLERIX.Maps
                 {
                     _ProgressValue = value;
                     generatePolyline();
+                    updateGeometry(_map);
                 }
                 OnPropertyChanged("ProgressValue");
             }

@@ -11,7 +11,8 @@ namespace PELLERIX.Maps
 {
     /// <summary>
     /// The map control: tiles of the selected layer under the shapes of the map objects added to
-    /// it, zoomed with the mouse wheel and moved by dragging with the left button. The static
+    /// it, zoomed with the mouse wheel and moved by dragging with the left button. The pointer
+    /// drives the objects' hover, selection, context menus and the edit points of lines. The static
     /// members are the process-wide settings the services and map objects read: the service keys,
     /// the culture and the zoom level for edit points.
     /// </summary>
@@ -60,6 +61,11 @@ namespace PELLERIX.Maps
         private MapCaching _caching;
         private bool _viewInitialized;
         private Point _dragPosition;
+        private Point _pressPosition;
+        private GeoObject _pressedObject;
+        private GeoObject _selectedObject;
+        private LineObject _dragLine;
+        private int _dragPoint;
 
         /// <summary>
         /// The tiles are drawn by a MapPanel on its 360-unit canvas, placed in the view by its
@@ -264,35 +270,131 @@ namespace PELLERIX.Maps
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Only the shape directly under the pointer, the topmost, reports IsMouseOver, so at most
+        /// one object is found.
+        /// </summary>
+        private GeoObject objectUnderPointer()
+        {
+            return _geoObjects.FirstOrDefault(o => o.IsMouseOver);
+        }
+
+        /// <summary>
+        /// The index of obj among the points of its parent line, or -1 when it is no edit point.
+        /// </summary>
+        private static int editPointIndex(GeoObject obj, out LineObject line)
+        {
+            line = obj?.Parent as LineObject;
+            for (int i = 0; obj is PointObject && line != null && i < line.PointCount; i++)
+            {
+                if (line.getPoint(i) == obj) return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The object under the pointer is taken now, before the capture hides the shapes from the
+        /// mouse. A press on an edit point of a selected line drags that point instead of the map.
+        /// </summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
             _dragPosition = e.GetPosition(this);
+            _pressPosition = _dragPosition;
+            _pressedObject = objectUnderPointer();
+            _dragPoint = editPointIndex(_pressedObject, out _dragLine);
+            if (_dragPoint < 0 || !_dragLine.Selected) _dragLine = null;
             CaptureMouse();
         }
 
         /// <summary>
-        /// While the left button holds the mouse, the view follows the pointer.
+        /// While the left button holds the mouse, the view follows the pointer, or the dragged edit
+        /// point does. With no button pressed, hover follows the pointer.
         /// </summary>
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (IsMouseCaptured)
+            Point position = e.GetPosition(this);
+            if (IsMouseCaptured && _dragLine != null)
             {
-                Point position = e.GetPosition(this);
+                Point view = GeneralTransform.Inverse.Transform(position);
+                _dragLine.movePointMercator(_dragPoint, new Point2D(view.X - 180, 180 - view.Y));
+            }
+            else if (IsMouseCaptured)
+            {
                 _mapPanel.Translation.X += position.X - _dragPosition.X;
                 _mapPanel.Translation.Y += position.Y - _dragPosition.Y;
                 _dragPosition = position;
                 updateView();
             }
+            else if (e.LeftButton == MouseButtonState.Released && e.RightButton == MouseButtonState.Released)
+            {
+                int hoverPoint = editPointIndex(objectUnderPointer(), out LineObject hoverLine);
+                foreach (GeoObject obj in _geoObjects.ToList())
+                {
+                    obj.Hover = obj.IsMouseOver;
+                    if (obj is LineObject line)
+                    {
+                        int index = line == hoverLine ? hoverPoint : -1;
+                        if (line.HoverPoint != index) line.HoverPoint = index;
+                    }
+                }
+            }
         }
 
+        /// <summary>
+        /// A release where the press was is a click: a click on an edit point selects that point of
+        /// its line, any other click selects the object pressed, or none, instead of the one
+        /// selected before.
+        /// </summary>
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
             if (IsMouseCaptured)
             {
                 ReleaseMouseCapture();
+                if (e.GetPosition(this) == _pressPosition)
+                {
+                    int index = editPointIndex(_pressedObject, out LineObject line);
+                    if (index >= 0)
+                    {
+                        line.SelectedPoint = index;
+                    }
+                    else
+                    {
+                        if (_selectedObject != null && _selectedObject != _pressedObject) _selectedObject.Selected = false;
+                        _selectedObject = _pressedObject;
+                        if (_selectedObject != null) _selectedObject.Selected = true;
+                    }
+                }
+            }
+            _dragLine = null;
+        }
+
+        /// <summary>
+        /// Opens the point menu of a line for its edit points, else the object's own menu, on the
+        /// map, with the owner's ContextMenuDataContext when one is set.
+        /// </summary>
+        protected override void OnMouseRightButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseRightButtonUp(e);
+            GeoObject owner = objectUnderPointer();
+            ContextMenu menu = null;
+            if (editPointIndex(owner, out LineObject line) >= 0)
+            {
+                owner = line;
+                menu = line.PointContextMenu;
+            }
+            else if (owner != null && owner.IsContextMenuEnabled)
+            {
+                menu = owner.ContextMenu;
+            }
+            if (menu != null)
+            {
+                if (owner.ContextMenuDataContext != null) menu.DataContext = owner.ContextMenuDataContext;
+                menu.PlacementTarget = this;
+                menu.IsOpen = true;
+                e.Handled = true;
             }
         }
 

@@ -74,12 +74,12 @@ namespace PELLERIX.Maps
             if ((map == null) || (map.GeneralTransform == null)) return;
 
             _ellipses.Clear();
+
+            // Without a label the object shows nothing and is not registered, so no change of the
+            // view updates it.
+            if (_label == null) return;
             _map = map;
             map.registerObject(this);
-
-            // _map and the cleared element list are set first, so an object without a label still
-            // belongs to this map but shows nothing.
-            if (_label == null) return;
 			
 			// Get mercator position and convert it to view position
 			Point2D mpos = map.mercatorToView(PointMercator);
