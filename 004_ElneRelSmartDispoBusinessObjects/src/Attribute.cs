@@ -82,7 +82,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
         /// BooleanAttribute.
         /// </summary>
         [DataMember]
-        public int? IntAttribute { get { return _intAttribute; } set { _intAttribute = value; OnPropertyChanged("IntAttribute"); OnPropertyChanged("BooleanAttribute"); } }
+        public int? IntAttribute { get { return _intAttribute; } set { _intAttribute = value; OnPropertyChanged("IntAttribute"); OnPropertyChanged("BooleanAttribute"); OnPropertyChanged("ValueAsString"); } }
         [DataMember]
         public DateTime? DateTimeAttribute { get { return _dateTimeAttribute; } set { _dateTimeAttribute = value; OnPropertyChanged("DateTimeAttribute"); OnPropertyChanged("ValueAsString"); } }
         [IgnoreDataMember]
@@ -111,6 +111,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
                 // Both names are raised because the write goes to the shared int field.
                 OnPropertyChanged("IntAttribute");
                 OnPropertyChanged("BooleanAttribute");
+                OnPropertyChanged("ValueAsString");
             }
         }
         [XmlIgnore, IgnoreDataMember]

@@ -136,9 +136,8 @@ namespace ElneRel.SmartDispo.BusinessObjects
         {
             get
             {
-                // Cached on first access and never invalidated, so changing DeliveryID afterwards
-                // still returns the old delivery.
-                if (_delivery == null)
+                // Cached and checked against the current ID, so it reloads when DeliveryID changes.
+                if (_delivery == null || _delivery.DeliveryID != _deliveryID)
                 {
                     _delivery = Common.DatabaseHelper.GetDelivery(_deliveryID);
                 }
@@ -153,7 +152,7 @@ namespace ElneRel.SmartDispo.BusinessObjects
             {
                 if (_itemID.HasValue)
                 {
-                    // Unlike Delivery, this cache is checked against the current ID and reloads
+                    // Like Delivery, this cache is checked against the current ID and reloads
                     // when ItemID changes.
                     if (_item == null || _item.AssetID != _itemID.Value)
                     {
