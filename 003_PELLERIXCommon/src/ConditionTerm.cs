@@ -719,9 +719,9 @@ namespace PELLERIX.Common
                 cond = cond.Substring(1, cond.Length - 2);
             }
             List<string> lstCond = new List<string>();
-            // Splits cond into tokens: single-quoted literals, () and {} groups, operators, and
-            // the trimmed text between operators. Groups are kept whole so operators inside them
-            // do not split the outer condition.
+            // Splits cond into tokens: single-quoted literals, operators, and the trimmed text
+            // between operators. () and {} groups are skipped whole as part of that text, so
+            // operators inside them do not split the outer condition.
             for (int i = 0; i < cond.Length; i++)
             {
                 string term = readQuot(cond, i);
@@ -735,17 +735,13 @@ namespace PELLERIX.Common
                 term = readClosure(cond, i, '(', ')');
                 if (term != "")
                 {
-                    lstCond.Add(term);
                     i = i + term.Length - 1;
-                    actPos = i + 1;
                     continue;
                 }
                 term = readClosure(cond, i, '{', '}');
                 if (term != "")
                 {
-                    lstCond.Add(term);
                     i = i + term.Length - 1;
-                    actPos = i + 1;
                     continue;
                 }
                 // Before adding the operator, flushes the text collected since the last token as

@@ -25,9 +25,9 @@ namespace PELLERIX.Common
                 string baseUrl = _parentTemplate.ResolveInlines(parameter["base"]);
                 if (parameter.ContainsKey("current"))
                 {
-                    // Convert.ToInt32 throws FormatException for non-numeric text, rather than
-                    // leaving the result empty.
-                    int current = Convert.ToInt32(_parentTemplate.ResolveInlines(parameter["current"]));
+                    // Empty or non-numeric text gives page 0.
+                    int current = 0;
+                    int.TryParse(_parentTemplate.ResolveInlines(parameter["current"]), out current);
                     int itemcount = 0;
                     if (parameter.ContainsKey("itemcount") && int.TryParse(_parentTemplate.ResolveInlines(parameter["itemcount"]), out itemcount))
                     {
@@ -36,12 +36,14 @@ namespace PELLERIX.Common
                         int itemsPerPage = 30;
                         if (parameter.ContainsKey("itemsperpage"))
                         {
-                            int.TryParse(_parentTemplate.ResolveInlines(parameter["itemsperpage"]), out itemsPerPage);
+                            if (!int.TryParse(_parentTemplate.ResolveInlines(parameter["itemsperpage"]), out itemsPerPage))
+                                itemsPerPage = 30;
                         }
                         int linkCount = 4;
                         if (parameter.ContainsKey("linkcount"))
                         {
-                            int.TryParse(_parentTemplate.ResolveInlines(parameter["linkcount"]), out linkCount);
+                            if (!int.TryParse(_parentTemplate.ResolveInlines(parameter["linkcount"]), out linkCount))
+                                linkCount = 4;
                         }
                         // Labels default to GetLL lookups and are replaced by explicit label
                         // parameters when given.

@@ -15,10 +15,11 @@ namespace PELLERIX.Common
 
         public Template(System.IO.Stream file)
         {
-            // The whole stream is read in one call and decoded as UTF-8; the stream is closed
-            // afterwards.
+            // The whole stream is read, as many calls as it takes, and decoded as UTF-8; the
+            // stream is closed afterwards.
             byte[] buffer = new byte[file.Length];
-            file.Read(buffer, 0, (int)file.Length);
+            for (int read = 0, got = 1; read < buffer.Length && got > 0; read += got)
+                got = file.Read(buffer, read, buffer.Length - read);
             mainPart = new Part(System.Text.Encoding.UTF8.GetString(buffer));
             file.Close();
         }

@@ -59,7 +59,8 @@ namespace PELLERIX.Common
         public Template2(Stream file, Template2 baseTemplate = null)
         {
             byte[] buffer = new byte[file.Length];
-            file.Read(buffer, 0, (int)file.Length);
+            for (int read = 0, got = 1; read < buffer.Length && got > 0; read += got)
+                got = file.Read(buffer, read, buffer.Length - read);
             // Skips a leading UTF-8 byte order mark (EF BB BF) so it does not end up as the first
             // character of the content.
             if (buffer.Length > 3 && buffer[0] == 0xEF && buffer[1] == 0xBB && buffer[2] == 0xBF)

@@ -63,7 +63,7 @@ namespace PELLERIX.Common
                         double n = 0;
                         // A body that is exactly one placeholder is resolved to its object, and
                         // only the listed numeric types are converted.
-                        if (content.Content.First() == '{' && content.Content.Last() == '}')
+                        if (content.Content.StartsWith("{") && content.Content.EndsWith("}"))
                         {
                             var o = _parentTemplate.ResolveInline(_parentTemplate.ReadInlineFunction(content.Content));
                             if (o != null)

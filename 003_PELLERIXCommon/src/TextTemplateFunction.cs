@@ -73,7 +73,7 @@ namespace PELLERIX.Common
                             string val = parameter["value"];
                             // A value written as one placeholder is resolved to its object. Only
                             // the listed numeric types are converted, and any other type leaves 0.
-                            if(val.First() == '{' && val.Last() == '}')
+                            if(val.StartsWith("{") && val.EndsWith("}"))
                             {
                                 var o = _parentTemplate.ResolveInline(_parentTemplate.ReadInlineFunction(val));
                                 if(o != null)

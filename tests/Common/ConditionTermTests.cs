@@ -55,6 +55,9 @@ namespace PELLERIX.Tests.Common
         [InlineData("{e} == 1", true)]
         [InlineData("{e} != 1", false)]
         [InlineData("{e} != 0", true)]
+        // text before a placeholder stays part of the operand
+        [InlineData("x{s} == 'xx'", true)]
+        [InlineData("x({a}) == 'x(1)'", true)]
         public void Operators_types_and_grouping(string condition, bool expected)
         {
             Assert.Equal(expected, Eval(condition));
