@@ -199,8 +199,9 @@ namespace PELLERIX.Common
         {
             _splitter.Clear();
             List<UIElement> visibleChilds = GetVisibleChilds();
-            // Stops one short of the end: no splitter follows the last child.
-            for (int index = 0; index < visibleChilds.Count - 1; index++)
+            // Stops one short of the end: no splitter follows the last child. Hidden splitters
+            // are not created, so they can be neither hovered nor dragged.
+            for (int index = 0; ShowSplitter && index < visibleChilds.Count - 1; index++)
             {
                 if ((!GetHasFixedSize(visibleChilds[index]) && !GetHasFixedSize(visibleChilds[index + 1]))
                     || (!GetHasFixedSize(visibleChilds[index]) && GetHasFixedSize(visibleChilds[index + 1]) && index + 2 < visibleChilds.Count && !GetHasFixedSize(visibleChilds[index + 2]))
@@ -468,7 +469,7 @@ namespace PELLERIX.Common
                         {
                             // totalWeight is zero when every visible child is fixed, but this
                             // branch then never runs.
-                            expectedSize = availableHeight * (GetWeight(element) / totalWeight);
+                            expectedSize = Math.Max(0, availableHeight * (GetWeight(element) / totalWeight));
                             element.Measure(new Size(availableSize.Width, expectedSize));
                         }
 
@@ -491,7 +492,7 @@ namespace PELLERIX.Common
                         double expectedSize = element.DesiredSize.Width;
                         if (!GetHasFixedSize(element))
                         {
-                            expectedSize = availableWidth * (GetWeight(element) / totalWeight);
+                            expectedSize = Math.Max(0, availableWidth * (GetWeight(element) / totalWeight));
                             element.Measure(new Size(expectedSize, availableSize.Height));
                         }
 
@@ -626,7 +627,7 @@ namespace PELLERIX.Common
                         double height = element.DesiredSize.Height;
                         if (!GetHasFixedSize(element))
                         {
-                            height = availableHeight * (GetWeight(element) / totalWeight);
+                            height = Math.Max(0, availableHeight * (GetWeight(element) / totalWeight));
                         }
 
                         Rect position = new Rect(0, y, finalSize.Width, height);

@@ -5,6 +5,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Windows.Documents;
 using System.Windows;
+using System.Windows.Markup;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
 
@@ -153,7 +154,9 @@ namespace PELLERIX.Common
         }
 
         /// <summary>
-        /// Only Run, Bold, Floater and LineBreak are handled; any other inline yields null.
+        /// Run, Bold, Floater and LineBreak have their own copies. Other spans (Italic, Underline,
+        /// Hyperlink, Span) are rebuilt as the same type around copies of their inlines, and any
+        /// other inline is cloned through XAML.
         /// </summary>
         public static Inline copyInline(Inline i)
         {
@@ -166,6 +169,17 @@ namespace PELLERIX.Common
                 ic = copyFloater(i as Floater);
             else if (i is LineBreak)
                 ic = new LineBreak();
+            else if (i is Span)
+            {
+                Span sc = (Span)Activator.CreateInstance(i.GetType());
+                if (i is Hyperlink)
+                    (sc as Hyperlink).NavigateUri = (i as Hyperlink).NavigateUri;
+                foreach (Inline si in (i as Span).Inlines)
+                    sc.Inlines.Add(copyInline(si));
+                ic = sc;
+            }
+            else
+                ic = (Inline)XamlReader.Parse(XamlWriter.Save(i));
             return ic;
         }
 
@@ -186,7 +200,8 @@ namespace PELLERIX.Common
         }
 
         /// <summary>
-        /// Only Table and Paragraph are handled; any other block yields null.
+        /// Table, Paragraph and Section have their own copies; any other block, such as a List or
+        /// a BlockUIContainer, is cloned through XAML.
         /// </summary>
         public static Block copyBlock(Block b, string namePostFix)
         {
@@ -195,6 +210,10 @@ namespace PELLERIX.Common
                 bc = copyTable(b as Table, namePostFix);
             else if (b is Paragraph)
                 bc = copyParagraph(b as Paragraph, namePostFix);
+            else if (b is Section)
+                bc = copySection(b as Section, namePostFix);
+            else
+                bc = (Block)XamlReader.Parse(XamlWriter.Save(b));
             return bc;
         }
 

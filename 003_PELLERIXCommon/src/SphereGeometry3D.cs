@@ -35,21 +35,22 @@ public class SphereGeometry3D : RoundMesh3D
     }
     // Top pole, index num2*(2n+1); the bottom pole follows at +1.
     this.points.Add(new Point3D(0.0, (double) this.r, 0.0));
-    this.textureCoordinates.Add(new System.Windows.Point(0.5, 1.0));
-    this.points.Add(new Point3D(0.0, (double) this.r * -1.0, 0.0));
     this.textureCoordinates.Add(new System.Windows.Point(0.5, 0.0));
+    this.points.Add(new Point3D(0.0, (double) this.r * -1.0, 0.0));
+    this.textureCoordinates.Add(new System.Windows.Point(0.5, 1.0));
     int num6 = 2 * this.n * num2;
+    // Every triangle winds counter-clockwise seen from outside, so the outside is the front face.
     for (int index1 = 0; index1 < 2 * this.n; ++index1)
     {
       for (int index2 = 0; index2 < num2; ++index2)
       {
         this.triangleIndices.Add(index1 * num2 + index2);
-        this.triangleIndices.Add(index1 * num2 + index2 + num2);
         // Modulo joins the last column back to the first, closing each band.
         this.triangleIndices.Add(index1 * num2 + (index2 + 1) % num2 + num2);
+        this.triangleIndices.Add(index1 * num2 + index2 + num2);
         this.triangleIndices.Add(index1 * num2 + (index2 + 1) % num2 + num2);
-        this.triangleIndices.Add(index1 * num2 + (index2 + 1) % num2);
         this.triangleIndices.Add(index1 * num2 + index2);
+        this.triangleIndices.Add(index1 * num2 + (index2 + 1) % num2);
       }
     }
     // Fan from the last ring to the top pole.
@@ -62,8 +63,8 @@ public class SphereGeometry3D : RoundMesh3D
     // Fan from the first ring to the bottom pole.
     for (int index = 0; index < num2; ++index)
     {
-      this.triangleIndices.Add(index);
       this.triangleIndices.Add((index + 1) % num2);
+      this.triangleIndices.Add(index);
       this.triangleIndices.Add(num2 * (2 * this.n + 1) + 1);
     }
   }

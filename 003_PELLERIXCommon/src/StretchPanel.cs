@@ -21,19 +21,21 @@ public class StretchPanel : Panel
   }
 
   /// <summary>
-  /// Width is always the full available width; height is the tallest child, collapsed ones
-  /// included.
+  /// Width is the full available width, or the children's total width when the available width
+  /// is infinite; height is the tallest child, collapsed ones included.
   /// </summary>
   protected override Size MeasureOverride(Size availableSize)
   {
     double height = 0.0;
+    double width = 0.0;
     foreach (UIElement child in this.Children)
     {
       child.Measure(availableSize);
+      width += child.DesiredSize.Width;
       if (child.DesiredSize.Height > height)
         height = child.DesiredSize.Height;
     }
-    return new Size(availableSize.Width, height);
+    return new Size(double.IsInfinity(availableSize.Width) ? width : availableSize.Width, height);
   }
 
   /// <summary>
