@@ -29,9 +29,10 @@ namespace PELLERIX.Common
 
                 if (parameter.ContainsKey("current"))
                 {
-                    // Convert.ToInt32 throws on a non-numeric current page. An unparsable
-                    // itemcount, by contrast, silently gives an empty result.
-                    int current = Convert.ToInt32(_parentTemplate.ResolveInlines(parameter["current"]));
+                    // Empty or non-numeric text gives page 0. An unparsable itemcount, by
+                    // contrast, silently gives an empty result.
+                    int current = 0;
+                    int.TryParse(_parentTemplate.ResolveInlines(parameter["current"]), out current);
                     if (parameter.ContainsKey("itemcount"))
                     {
                         int itemCount;
@@ -39,16 +40,15 @@ namespace PELLERIX.Common
                         // is "".
                         if (int.TryParse(_parentTemplate.ResolveInlines(parameter["itemcount"]), out itemCount))
                         {
-                            // The default is 30 items per page. If itemsperpage is present but
-                            // unparsable, TryParse sets it to 0 rather than keeping 30.
+                            // The default is 30 items per page, kept when itemsperpage is unparsable.
                             int itemsPerPage = 30;
-                            if (parameter.ContainsKey("itemsperpage"))
-                                int.TryParse(_parentTemplate.ResolveInlines(parameter["itemsperpage"]), out itemsPerPage);
+                            if (parameter.ContainsKey("itemsperpage") && !int.TryParse(_parentTemplate.ResolveInlines(parameter["itemsperpage"]), out itemsPerPage))
+                                itemsPerPage = 30;
 
-                            // The default is 4 links. An unparsable linkcount likewise becomes 0.
+                            // The default is 4 links, likewise kept when linkcount is unparsable.
                             int linkCount = 4;
-                            if (parameter.ContainsKey("linkcount"))
-                                int.TryParse(_parentTemplate.ResolveInlines(parameter["linkcount"]), out linkCount);
+                            if (parameter.ContainsKey("linkcount") && !int.TryParse(_parentTemplate.ResolveInlines(parameter["linkcount"]), out linkCount))
+                                linkCount = 4;
 
                             // Labels come from the language handler keys Slider_First,
                             // Slider_Previous, Slider_Next and Slider_Last, and each can be
