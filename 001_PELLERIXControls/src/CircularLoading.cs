@@ -18,6 +18,7 @@ public class CircularLoading : Control
 
     #region Fields
     private Grid rootGrid;
+    private Storyboard storyboard;
 
     public static readonly DependencyProperty ThicknessProperty = DependencyProperty.Register(
         "Thickness", typeof(double), typeof(CircularLoading), new PropertyMetadata(10.0, (o, e) =>
@@ -48,6 +49,7 @@ public class CircularLoading : Control
     public CircularLoading()
     {
         Loaded += CircularLoading_Loaded;
+        Unloaded += CircularLoading_Unloaded;
     }
     #endregion
 
@@ -64,12 +66,13 @@ public class CircularLoading : Control
     private void CircularLoading_Loaded(object sender, RoutedEventArgs e)
     {
         // Without the part the control stays still. Each Loaded event builds a new transform and
-        // storyboard.
+        // storyboard; the one from an earlier load is stopped first.
+        StopAnimation();
         if (rootGrid != null)
         {
             var rotateTransform = new RotateTransform(0);  
             rootGrid.RenderTransform = rotateTransform;
-            var storyboard = new Storyboard
+            storyboard = new Storyboard
             {
                 RepeatBehavior = RepeatBehavior.Forever
             };
@@ -82,7 +85,23 @@ public class CircularLoading : Control
             Storyboard.SetTarget(doubleAnimation, rotateTransform);
             Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath(RotateTransform.AngleProperty));
             storyboard.Children.Add(doubleAnimation);
-            storyboard.Begin();
+            // Begun controllable on this control so that StopAnimation can stop it again.
+            storyboard.Begin(this, true);
+        }
+    }
+
+    private void CircularLoading_Unloaded(object sender, RoutedEventArgs e)
+    {
+        // The storyboard repeats forever, so it is stopped when the control leaves the tree.
+        StopAnimation();
+    }
+
+    private void StopAnimation()
+    {
+        if (storyboard != null)
+        {
+            storyboard.Stop(this);
+            storyboard = null;
         }
     }
     #endregion

@@ -435,9 +435,9 @@ namespace PELLERIX.Controls
         FormattedText GetFormatted(string text, double size, Brush foreground)
         {
 
-            // Text uses the control's font settings and a fixed 96 DPI scale, so on screens with
-            // other scaling it is laid out for 96 DPI.
-            var ret = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), size, foreground, 96.0);
+            // Text uses the control's font settings. The last argument is pixels per
+            // device-independent unit (1.0 at 96 DPI), taken from the screen the control is on.
+            var ret = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), size, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
 
             return ret;
         }

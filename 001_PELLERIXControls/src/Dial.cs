@@ -165,9 +165,23 @@ namespace PELLERIX.Controls
 
             canvas = (Canvas)GetTemplateChild(Dial.ElementCanvas);
 
-            // Redraw whenever the size or the value changes, so the shapes follow both.
+            // A template applied again brings a new canvas, so the shapes cached on the old one
+            // are made afresh on it.
+            trackPath = null;
+            thumbPath = null;
+            valueText = null;
+
+            // Redraw whenever the size or the value changes, so the shapes follow both. Removing
+            // first keeps a repeated template from attaching the handlers twice.
+            this.SizeChanged -= Dial_SizeChanged;
             this.SizeChanged += Dial_SizeChanged;
+            this.ValueChanged -= Dial_ValueChanged;
             this.ValueChanged += Dial_ValueChanged;
+
+            if (canvas != null)
+            {
+                UpdateCanvas();
+            }
         }
 
         private void Dial_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -202,11 +216,13 @@ namespace PELLERIX.Controls
 
         protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
         {
+            bool dragging = mouseDown;
             mouseDown = false;
 
-            // Report only when the drag changed the value, so a press and release without movement
-            // raises nothing.
-            if (startValue != Value)
+            // Report only when a thumb drag is still running and changed the value, so a press
+            // and release without movement, a click after a keyboard change, or a release after
+            // OnMouseLeave already reported, raises nothing.
+            if (dragging && startValue != Value)
             {
                 if (_onDialValueChanged != null)
                 {

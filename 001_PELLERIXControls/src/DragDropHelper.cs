@@ -89,9 +89,11 @@ namespace PELLERIX.Controls
                 var dragging = e.Data.GetData(typeof(TabItem)) as TabItem;
                 if(dragging != null && !dropTarget.Equals(dragging))
                 {
-                    // Only tabs whose logical parent is a TabControl are moved.
+                    // Only tabs whose logical parent is a TabControl are moved, and only within
+                    // that control: a tab from another TabControl is still that control's logical
+                    // child, so it could not be inserted here and the drop is left alone.
                     var tabcontrol = dropTarget.Parent as TabControl;
-                    if (tabcontrol != null)
+                    if (tabcontrol != null && dragging.Parent == tabcontrol)
                     {
                         // The index is taken before removal, so the dragged tab lands after the
                         // target when moved right and before it when moved left. With A,B,C,D,

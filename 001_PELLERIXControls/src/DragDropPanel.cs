@@ -141,18 +141,38 @@ namespace PELLERIX.Controls
             Point point = e.GetPosition(this);
 
             // This check keeps a panel from being dropped into itself. Holding the copy effect
-            // keeps the element in its source.
+            // keeps the element in its source, so a copy from another panel changes nothing here
+            // and is answered with no effect.
             if (e.Data.GetData(typeof(DragDropPanelDraggedObject)) is DragDropPanelDraggedObject dragObject && this != dragObject.Object)
             {
-                this.EndMoving(dragObject.Panel, dragObject.Object, e.Effects == DragDropEffects.Copy);
-
-                // After a drop, the dropped element becomes this panel's only selected child.
-                foreach (UIElement child in this.Children)
+                if (this.EndMoving(dragObject.Panel, dragObject.Object, e.Effects == DragDropEffects.Copy))
                 {
-                    DragDropPanel.SetIsSelected(child, child == dragObject.Object);
+                    // After a drop, the dropped element becomes this panel's only selected child.
+                    foreach (UIElement child in this.Children)
+                    {
+                        DragDropPanel.SetIsSelected(child, child == dragObject.Object);
+                    }
+                }
+                else
+                {
+                    e.Effects = DragDropEffects.None;
                 }
 
                 e.Handled = true;
+            }
+        }
+
+        protected override void OnDragLeave(DragEventArgs e)
+        {
+            base.OnDragLeave(e);
+
+            // The gap and outline belong to the pointer being over this panel. They end when it
+            // leaves, when the drag is cancelled, or when the drop lands on another panel, which
+            // only the panels themselves see. Passing from one child to another raises a DragOver
+            // right after this leave, which shows the preview again.
+            if (this.movingElement != null)
+            {
+                this.ElementMoving(null, null, default(Point));
             }
         }
 
@@ -167,13 +187,18 @@ namespace PELLERIX.Controls
             this.InvalidateVisual();
         }
 
-        internal void EndMoving(DragDropPanel source, UIElement element, bool isCopy)
+        /// <summary>
+        /// Applies a drop and ends the preview. Returns false when the children were left
+        /// unchanged.
+        /// </summary>
+        internal bool EndMoving(DragDropPanel source, UIElement element, bool isCopy)
         {
             // A drop is applied only if this panel's last DragOver recorded the same element. Any
             // other element, or none, leaves the children unchanged.
             if (this.movingElement != element)
             {
-                return;
+                this.ElementMoving(null, null, default(Point));
+                return false;
             }
 
             // The index is the child under the pointer, found by stacking every child except the
@@ -275,17 +300,22 @@ namespace PELLERIX.Controls
             }
             else
             {
+                // An element can be the child of one panel only, so a copy, which keeps the
+                // element in its source, cannot be inserted here as well, and this panel is left
+                // unchanged.
+                if (isCopy)
+                {
+                    this.ElementMoving(null, null, default(Point));
+                    return false;
+                }
+
                 if (index < 0)
                 {
                     index = this.Children.Count - 1;
                 }
 
-                // A move takes the element out of its source panel before inserting it here. A
-                // copy inserts the same instance without removing it.
-                if (!isCopy)
-                {
-                    source.Children.Remove(this.movingElement);
-                }
+                // A move takes the element out of its source panel before inserting it here.
+                source.Children.Remove(this.movingElement);
                 this.Children.Insert(index, this.movingElement);
             }
 
@@ -293,6 +323,7 @@ namespace PELLERIX.Controls
             // children normally again.
             this.movingElement = null;
             this.InvalidateArrange();
+            return true;
         }
 
         protected override void OnRender(DrawingContext dc)
@@ -322,27 +353,44 @@ namespace PELLERIX.Controls
             if (this.Orientation == Orientation.Vertical)
             {
                 double height = 0;
+                double maxWidth = 0;
                 foreach (UIElement child in this.Children)
                 {
                     child.Measure(availableSize);
                     height += child.DesiredSize.Height;
+                    maxWidth = Math.Max(maxWidth, child.DesiredSize.Width);
                 }
 
                 // The panel takes the full available width and the summed child heights. Children
-                // are measured against the whole available size.
-                return new Size(availableSize.Width, height);
+                // are measured against the whole available size. An unbounded width, as inside a
+                // horizontal scroll viewer or stack panel, cannot be taken, so the widest child's
+                // width is used instead.
+                return new Size(double.IsInfinity(availableSize.Width) ? maxWidth : availableSize.Width, height);
             }
             else
             {
                 double width = 0;
+                double maxHeight = 0;
                 foreach (UIElement child in this.Children)
                 {
                     child.Measure(availableSize);
                     width += child.DesiredSize.Width;
+                    maxHeight = Math.Max(maxHeight, child.DesiredSize.Height);
                 }
 
-                return new Size(width, availableSize.Height);
+                return new Size(width, double.IsInfinity(availableSize.Height) ? maxHeight : availableSize.Height);
             }
+        }
+
+        /// <summary>
+        /// The dashed outline for a slot, inset by shrinkRect on every side. A slot narrower or
+        /// lower than 2 * shrinkRect gets an outline of zero width or height, since a Rect cannot
+        /// have a negative size.
+        /// </summary>
+        private Rect InsetSlot(double x, double y, double width, double height)
+        {
+            return new Rect(x + shrinkRect, y + shrinkRect,
+                Math.Max(0, width - 2 * shrinkRect), Math.Max(0, height - 2 * shrinkRect));
         }
 
         protected override Size ArrangeOverride(Size finalSize)
@@ -372,8 +420,7 @@ namespace PELLERIX.Controls
                                     // The outline is inset by shrinkRect on every side. For a
                                     // width of 200 and an element 60 high, the rectangle is (10,
                                     // height + 10, 180, 40).
-                                    previewRect = new Rect(shrinkRect, height + shrinkRect,
-                                        finalSize.Width - 2 * shrinkRect, this.movingElement.DesiredSize.Height - 2 * shrinkRect);
+                                    previewRect = this.InsetSlot(0, height, finalSize.Width, this.movingElement.DesiredSize.Height);
                                     height += this.movingElement.DesiredSize.Height;
                                     previewRectSet = true;
                                 }
@@ -399,8 +446,7 @@ namespace PELLERIX.Controls
                         // If the pointer is past every child, the preview goes after the last one.
                         if (!previewRectSet)
                         {
-                            previewRect = new Rect(shrinkRect, height + shrinkRect,
-                                        finalSize.Width - 2 * shrinkRect, this.movingElement.DesiredSize.Height - 2 * shrinkRect);
+                            previewRect = this.InsetSlot(0, height, finalSize.Width, this.movingElement.DesiredSize.Height);
 
                             if (this.movingParent == this)
                             {
@@ -430,8 +476,7 @@ namespace PELLERIX.Controls
                                 {
                                     this.movingElement.Arrange(new Rect(this.movingElementPosition.X, 0, this.movingElement.DesiredSize.Width, finalSize.Height));
                                 }
-                                previewRect = new Rect(width + shrinkRect, shrinkRect,
-                                    this.movingElement.DesiredSize.Width - 2 * shrinkRect, finalSize.Height - 2 * shrinkRect);
+                                previewRect = this.InsetSlot(width, 0, this.movingElement.DesiredSize.Width, finalSize.Height);
                                 width += this.movingElement.DesiredSize.Width;
                                 previewRectSet = true;
                             }
@@ -454,8 +499,7 @@ namespace PELLERIX.Controls
                 {
                     if (!previewRectSet)
                     {
-                        previewRect = new Rect(width + shrinkRect, shrinkRect,
-                                        this.movingElement.DesiredSize.Width - 2 * shrinkRect, finalSize.Height - 2 * shrinkRect);
+                        previewRect = this.InsetSlot(width, 0, this.movingElement.DesiredSize.Width, finalSize.Height);
 
                         if (this.movingParent == this)
                         {

@@ -96,6 +96,8 @@ namespace PELLERIX.Controls
             }
             set
             {
+                // The replaced element leaves the panel, so its adorner goes with it.
+                this.removeAdorner(base[index]);
                 this.addAdorner(value);
                 base[index] = value;
             }

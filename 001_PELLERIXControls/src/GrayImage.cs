@@ -33,7 +33,14 @@ public class GrayImage : Image
     {
         if ((bool)e.NewValue != (bool)e.OldValue)
         {
-            if (Grayscale)
+            if (OriginalSource is null)
+            {
+                // Nothing to convert yet. Setting OriginalSource later builds the grey copy,
+                // since its callback reads Grayscale.
+                Source = null;
+                OpacityMask = null;
+            }
+            else if (Grayscale)
             {
                 // The grey copy is built once per source and reused on later toggles.
                 if (grayBitmap == null)

@@ -56,9 +56,14 @@ public class Indicator : ContentControl
 
     public Indicator()
     {
-        // This constructor overload starts the timer at once. Timeouts are then checked every 20
-        // ms on the creating thread's dispatcher for as long as the control exists.
-        timer = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Normal, timerEvent, Dispatcher.CurrentDispatcher);
+        // Timeouts are checked every 20 ms on the creating thread's dispatcher while the control
+        // is loaded. A running timer is held by the dispatcher, so it is stopped on Unloaded to
+        // let a control taken out of the visual tree go; the first tick after loading again
+        // catches up on a timeout that passed in between.
+        timer = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher.CurrentDispatcher) { Interval = TimeSpan.FromMilliseconds(20) };
+        timer.Tick += timerEvent;
+        Loaded += (s, e) => timer.Start();
+        Unloaded += (s, e) => timer.Stop();
     }
 
     public override void OnApplyTemplate()
