@@ -382,17 +382,6 @@ namespace PELLERIX.Controls
             }
         }
 
-        /// <summary>
-        /// The dashed outline for a slot, inset by shrinkRect on every side. A slot narrower or
-        /// lower than 2 * shrinkRect gets an outline of zero width or height, since a Rect cannot
-        /// have a negative size.
-        /// </summary>
-        private Rect InsetSlot(double x, double y, double width, double height)
-        {
-            return new Rect(x + shrinkRect, y + shrinkRect,
-                Math.Max(0, width - 2 * shrinkRect), Math.Max(0, height - 2 * shrinkRect));
-        }
-
         protected override Size ArrangeOverride(Size finalSize)
         {
             if (this.Orientation == Orientation.Vertical)
@@ -420,7 +409,8 @@ namespace PELLERIX.Controls
                                     // The outline is inset by shrinkRect on every side. For a
                                     // width of 200 and an element 60 high, the rectangle is (10,
                                     // height + 10, 180, 40).
-                                    previewRect = this.InsetSlot(0, height, finalSize.Width, this.movingElement.DesiredSize.Height);
+                                    previewRect = new Rect(shrinkRect, height + shrinkRect,
+                                        Math.Max(0, finalSize.Width - 2 * shrinkRect), Math.Max(0, this.movingElement.DesiredSize.Height - 2 * shrinkRect));
                                     height += this.movingElement.DesiredSize.Height;
                                     previewRectSet = true;
                                 }
@@ -446,7 +436,8 @@ namespace PELLERIX.Controls
                         // If the pointer is past every child, the preview goes after the last one.
                         if (!previewRectSet)
                         {
-                            previewRect = this.InsetSlot(0, height, finalSize.Width, this.movingElement.DesiredSize.Height);
+                            previewRect = new Rect(shrinkRect, height + shrinkRect,
+                                        Math.Max(0, finalSize.Width - 2 * shrinkRect), Math.Max(0, this.movingElement.DesiredSize.Height - 2 * shrinkRect));
 
                             if (this.movingParent == this)
                             {
@@ -476,7 +467,8 @@ namespace PELLERIX.Controls
                                 {
                                     this.movingElement.Arrange(new Rect(this.movingElementPosition.X, 0, this.movingElement.DesiredSize.Width, finalSize.Height));
                                 }
-                                previewRect = this.InsetSlot(width, 0, this.movingElement.DesiredSize.Width, finalSize.Height);
+                                previewRect = new Rect(width + shrinkRect, shrinkRect,
+                                    Math.Max(0, this.movingElement.DesiredSize.Width - 2 * shrinkRect), Math.Max(0, finalSize.Height - 2 * shrinkRect));
                                 width += this.movingElement.DesiredSize.Width;
                                 previewRectSet = true;
                             }
@@ -499,7 +491,8 @@ namespace PELLERIX.Controls
                 {
                     if (!previewRectSet)
                     {
-                        previewRect = this.InsetSlot(width, 0, this.movingElement.DesiredSize.Width, finalSize.Height);
+                        previewRect = new Rect(width + shrinkRect, shrinkRect,
+                                        Math.Max(0, this.movingElement.DesiredSize.Width - 2 * shrinkRect), Math.Max(0, finalSize.Height - 2 * shrinkRect));
 
                         if (this.movingParent == this)
                         {

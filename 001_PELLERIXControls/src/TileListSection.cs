@@ -58,23 +58,14 @@ namespace PELLERIX.Controls
 					// the background and does not notify the parent.
 					section._parent.SectionSelected(section);
 
-					section.SetHeaderBackground(section._parent.SelectedBackground);
+					// Control, Panel, Border and TextBlock share Panel.BackgroundProperty, so any header root takes it.
+					section._sectionHeader.SetValue(Panel.BackgroundProperty, section._parent.SelectedBackground);
 				}
 				else
 				{
-					section.SetHeaderBackground(System.Windows.Media.Brushes.Transparent);
+					section._sectionHeader.SetValue(Panel.BackgroundProperty, System.Windows.Media.Brushes.Transparent);
 				}
 			}));
-
-		/// <summary>
-		/// The header template's root need not be a Control. Control, Panel and Border share
-		/// Panel.BackgroundProperty, a TextBlock has its own, and on other roots the value is
-		/// stored without effect.
-		/// </summary>
-		private void SetHeaderBackground(Brush brush)
-		{
-			_sectionHeader.SetValue(_sectionHeader is TextBlock ? TextBlock.BackgroundProperty : Panel.BackgroundProperty, brush);
-		}
 
 		private Image _expanderImage;
 		private Image _imploderImage;
