@@ -58,11 +58,12 @@ namespace PELLERIX.Controls
 					// the background and does not notify the parent.
 					section._parent.SectionSelected(section);
 
-					((Control)section._sectionHeader).Background = section._parent.SelectedBackground;
+					// Control, Panel, Border and TextBlock share Panel.BackgroundProperty, so any header root takes it.
+					section._sectionHeader.SetValue(Panel.BackgroundProperty, section._parent.SelectedBackground);
 				}
 				else
 				{
-					((Control)section._sectionHeader).Background = System.Windows.Media.Brushes.Transparent;
+					section._sectionHeader.SetValue(Panel.BackgroundProperty, System.Windows.Media.Brushes.Transparent);
 				}
 			}));
 
