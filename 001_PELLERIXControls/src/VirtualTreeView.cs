@@ -26,7 +26,8 @@ namespace PELLERIX.Controls
 			public Point StartPosition { get; set; }
 			public Point LastPosition { get; set; }
 			/// <summary>
-			/// Offset from the start point to the latest point, as start minus last.
+			/// Offset from the start point to the latest point, as start minus last. The start point
+			/// is reset to the latest point each time the drag scrolls the list.
 			/// </summary>
 			public Point PositionDiff { get { return new Point(StartPosition.X - LastPosition.X, StartPosition.Y - LastPosition.Y); } }
 		}
@@ -149,13 +150,13 @@ namespace PELLERIX.Controls
 				}
 			}
 
-			// Only the first tracked finger scrolls the list. Its total drag since touch-down is
-			// subtracted from the offset on every move, so the scroll speeds up the longer the
-			// finger stays down.
+			// Only the first tracked finger scrolls the list. Each move scrolls by its vertical drag
+			// since the previous move, so the content follows the finger.
 			if (_touchPoints.Count >= 1)
 			{
 				TouchPointTracking touchPointTracking = _touchPoints[0];
-				vScroller.Value -= touchPointTracking.PositionDiff.Y;
+				vScroller.Value += touchPointTracking.PositionDiff.Y;
+				touchPointTracking.StartPosition = touchPointTracking.LastPosition;
 
 				UpdateContent();
 			}
@@ -657,7 +658,7 @@ namespace PELLERIX.Controls
 			}
 			else
 			{
-				foreach (object item in GetChildren(root))
+				foreach (object item in GetChildren(root) ?? Array.Empty<object>())
 				{
 					items.Add(CachedItem.Create(item));
 
@@ -686,7 +687,7 @@ namespace PELLERIX.Controls
 			}
 			else
 			{
-				foreach (object item in GetChildren(root))
+				foreach (object item in GetChildren(root) ?? Array.Empty<object>())
 				{
 					if (GetExpandedState(item)) ret += CountVisibleItems(item);
 
@@ -1187,20 +1188,23 @@ namespace PELLERIX.Controls
 																																							   bool foundItem = false;
 
 																																							   // Only realized row controls can show the highlight.
-																																							   // The selection flag on the items is written only
-																																							   // when the new item has no drawn row.
+																																							   // The old item's flag is always cleared. The new
+																																							   // item's flag is written only when it has no drawn row.
 																																							   foreach (VirtualTreeViewLine l in treeView._contentLines)
 																																							   {
 																																								   l.Selected = e.NewValue == l.Item;
 																																								   if (e.NewValue == l.Item) foundItem = true;
 																																							   }
 
+																																							   treeView.SetSelectedState(e.OldValue, false);
 																																							   if (!foundItem)
 																																							   {
-																																								   treeView.SetSelectedState(e.OldValue, false);
 																																								   treeView.SetSelectedState(e.NewValue, true);
 																																							   }
 
+																																							   // Lowered while scrolling, so the UpdateContent calls
+																																							   // below redraw the rows.
+																																							   treeView.internalChange = false;
 																																							   if (treeView.SelectedItem != null)
 																																							   {
 																																								   int pos = treeView.IndexOfCachedItem(treeView.SelectedItem);
@@ -1220,8 +1224,9 @@ namespace PELLERIX.Controls
 																																									   }
 																																								   }
 																																							   }
+																																							   treeView.internalChange = true;
 
-																																							   // Raised while internalChange is still set, so
+																																							   // Raised while internalChange is set again, so
 																																							   // UpdateContent calls made by handlers return
 																																							   // without doing anything.
 																																							   if (treeView.SelectedItemChanged != null)

@@ -42,7 +42,7 @@ namespace PELLERIX.Controls
             for (int i = 0; i < _items.Count; i++)
             {
                 ColumnDefinition column = new ColumnDefinition();
-                column.SetBinding(ColumnDefinition.WidthProperty, new Binding("Width") { Source = _items[i].Column });
+                column.SetBinding(ColumnDefinition.WidthProperty, new Binding("ColumnWidth") { Source = _items[i].Column });
                 _headerGrid.ColumnDefinitions.Add(column);
 
                 _headerGrid.Children.Add(_items[i]);

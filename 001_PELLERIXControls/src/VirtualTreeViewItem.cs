@@ -83,6 +83,8 @@ namespace PELLERIX.Controls
                 _imploderImage.SetBinding(UIElement.VisibilityProperty, new Binding("ShowImploder") { Source = this, Converter = new BooleanToVisibilityConverter() });
                 _imploderImage.MouseDown += _imploderImage_MouseDown;
                 _viewGrid.Children.Add(_imploderImage);
+
+                Content = _viewGrid;
             }
 
             object content = null;
@@ -125,8 +127,6 @@ namespace PELLERIX.Controls
                 {
                     _viewGrid.Children.Add((UIElement)content);
                     Grid.SetColumn((UIElement)content, 1);
-
-                    Content = _viewGrid;
                 }
                 else
                 {

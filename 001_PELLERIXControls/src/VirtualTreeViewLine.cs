@@ -113,7 +113,7 @@ namespace PELLERIX.Controls
             Content = _contentGrid;
 
             _separator = new Border();
-            _separator.SetBinding(BackgroundProperty, new Binding(nameof(VirtualTreeView.RowSeparatorBrush)) { Source = _parent });
+            _separator.SetBinding(Border.BorderBrushProperty, new Binding(nameof(VirtualTreeView.RowSeparatorBrush)) { Source = _parent });
             _separator.SetBinding(VisibilityProperty, new Binding(nameof(VirtualTreeView.RowSeparator)) { Source = _parent, Converter = new BooleanToVisibilityConverter() });
             _separator.BorderThickness = new Thickness(0, 0, 0, 1);
 
@@ -204,7 +204,7 @@ namespace PELLERIX.Controls
                 for (int i = 0; i < _parent.Columns.Count; i++)
                 {
                     ColumnDefinition column = new ColumnDefinition();
-                    column.SetBinding(ColumnDefinition.WidthProperty, new Binding("Width") { Source = _parent.Columns[i] });
+                    column.SetBinding(ColumnDefinition.WidthProperty, new Binding("ColumnWidth") { Source = _parent.Columns[i] });
                     _contentGrid.ColumnDefinitions.Add(column);
 
                     VirtualTreeViewItem item = new VirtualTreeViewItem(this, _parent.Columns[i], i == 0);
