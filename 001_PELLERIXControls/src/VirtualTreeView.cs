@@ -151,11 +151,11 @@ namespace PELLERIX.Controls
 			}
 
 			// Only the first tracked finger scrolls the list. Each move scrolls by its vertical drag
-			// since the previous move, so the content follows the finger.
+			// since the previous move.
 			if (_touchPoints.Count >= 1)
 			{
 				TouchPointTracking touchPointTracking = _touchPoints[0];
-				vScroller.Value += touchPointTracking.PositionDiff.Y;
+				vScroller.Value -= touchPointTracking.PositionDiff.Y;
 				touchPointTracking.StartPosition = touchPointTracking.LastPosition;
 
 				UpdateContent();
