@@ -58,7 +58,7 @@ namespace PELLERIX.Maps
         protected PropertyInfo _heightProperty;
         /// <summary>
         /// Takes the property infos from the first item only, so every item is expected to have
-        /// that item's type. An empty list leaves ItemType unset and the coordinate property null.
+        /// that item's type. An empty list leaves ItemType unset and both properties null.
         /// </summary>
         protected virtual void updatePropertyInfos()
         {
@@ -71,9 +71,8 @@ namespace PELLERIX.Maps
 
                 IEnumerator e = _data.GetEnumerator();
                 e.Reset();
-                // The height property is not cleared here, so it keeps its old value when
-                // HeightMember no longer matches.
                 _coordProperty = null;
+                _heightProperty = null;
                 if( e.MoveNext())
                 {
                     Object o = e.Current;
@@ -208,11 +207,11 @@ namespace PELLERIX.Maps
         protected Type ItemType;
         /// <summary>
         /// Overwrites existing points in place and appends new ones. Points past the end of a
-        /// shrunken list are never removed here.
+        /// shrunken list are taken off the map and dropped; a null list drops them all.
         /// </summary>
         private void loadData()
         {
-            IEnumerator e = _data.GetEnumerator();
+            IEnumerator e = (_data ?? new object[0]).GetEnumerator();
             e.Reset();
             int index = 0;
             while (e.MoveNext())
@@ -232,6 +231,11 @@ namespace PELLERIX.Maps
                 }
                 index++;
             }
+            for (int i = index; i < _points.Count; i++)
+            {
+                _points[i].removeFromMap(_map);
+            }
+            _points.RemoveRange(index, _points.Count - index);
             generatePolyline();
             updateGeometry(_map);
             this.GeoChanged = true;

@@ -259,7 +259,8 @@ namespace PELLERIX.Maps
 
 		/// <summary>
 		/// Copies the points inside the task so the caller's list is never modified, then calls
-		/// back through the dispatcher.
+		/// back through the dispatcher; a failed lookup calls back with null, as the Bing
+		/// provider does.
 		/// </summary>
 		public override void GetHeightValuesAsync(List<Point3D> points, object state, GetHeightValuesCallback callback)
 		{
@@ -269,7 +270,14 @@ namespace PELLERIX.Maps
 				foreach (var p in points)
 					list.Add(p);
 
-				GetHeightValues(ref list);
+				try
+				{
+					GetHeightValues(ref list);
+				}
+				catch (Exception)
+				{
+					list = null;
+				}
 
 				Helper.callDispatcherDelegate(callback, list, state);
 			});

@@ -32,8 +32,8 @@ namespace PELLERIX.Maps
 
     /// <summary>
     /// Tile memory cache with worker tasks that serve queued tiles from the disk cache or the
-    /// network. The dictionary and used-key set are touched without the queue mutex, so only the
-    /// queue itself is guarded.
+    /// network. The queue mutex guards the queue and the dictionary, which the workers also
+    /// change; the used-key set is only touched by the UI thread.
     /// </summary>
     internal class ImageCache :IDisposable
     {
@@ -51,9 +51,9 @@ namespace PELLERIX.Maps
         private int mapServNum;
         private IMap parent;
         /// <summary>
-        /// Static, so disposing any one cache stops the workers of every instance.
+        /// Per instance, so disposing one cache stops only its own workers.
         /// </summary>
-        private static bool abortThreads;
+        private bool abortThreads;
         private EventHandler _tileReady;
         private List<Task> downloadThreads;
         public EventHandler TileReady { get { return _tileReady; } set { _tileReady = value; } }
@@ -92,6 +92,7 @@ namespace PELLERIX.Maps
         /// </summary>
         public ImageTile getImage(ulong hnd, bool doNotDownload)
         {
+            downloadQueueMutex.WaitOne();
             try
             {
                 if (imageCache.ContainsKey(hnd))
@@ -139,6 +140,7 @@ namespace PELLERIX.Maps
                 }
             }
             catch(Exception) { }
+            finally { downloadQueueMutex.ReleaseMutex(); }
             return null;
         }
 
@@ -159,83 +161,91 @@ namespace PELLERIX.Maps
                 {
                     if(caching != null)
                     {
-                        bool noTile = false;
-                        byte[] data = caching.getTile(img.layerKey, img.quadKey, img.culture, out noTile);
-                        if(noTile != false)
+                        try
                         {
-                            img.noTile = noTile;
-                        }
-                        else if(data != null)
-                        {
-                            MemoryStream stream = new MemoryStream(data);
-                            BitmapDecoder bdcr = BitmapDecoder.Create((System.IO.Stream)stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
-                            WriteableBitmap writeableBitmap = new WriteableBitmap(bdcr.Frames.Single());
-                            // DEM tiles hold 16-bit heights that get recoloured. Below 0 is blue,
-                            // 0 to 750 is green brightening from 128 to 255, 750 to 850 blends to
-                            // brown (108, 40, 43), 850 to 1800 is flat brown, and above that it
-                            // fades toward white, reaching it at 2400. Example: 375 gives g = 128
-                            // + 64 = 192.
-                            if(img.layerKey == "DEM")
+                            bool noTile = false;
+                            byte[] data = caching.getTile(img.layerKey, img.quadKey, img.culture, out noTile);
+                            if(noTile != false)
                             {
-                                WriteableBitmap wb1 = new WriteableBitmap(256, 256, 96, 96, PixelFormats.Rgb24, null);
-                                short[] pixels1 = new short[256 * 256];
-                                // Stride 2 * 256 assumes a 256 px wide, 16-bit-per-pixel source.
-                                writeableBitmap.CopyPixels(pixels1, 2 * 256, 0);
-                                byte[] output = new byte[256 * 256 * 3];
-                                for(int i = 0;i< pixels1.Length;i++)
-                                {
-                                    byte r = 0; byte g = 0; byte b = 0; 
-                                    if(pixels1[i] < 0)
-                                    {
-                                        b = 0xff;
-                                    }
-                                    else if(pixels1[i] >= 0 && pixels1[i] <= 750)
-                                    {
-                                        double h = (double)pixels1[i] / 750.0;
-                                        g = (byte)(128.0+ Math.Round(127.0*h));
-                                    }
-                                    else if(pixels1[i] > 750 && pixels1[i] < 850)
-                                    {
-                                        r = 0; g = 0xff; b = 0;
-                                        double h = ((double)pixels1[i] - 750.0) / 100.0;
-                                        r = (byte)Math.Round(108* h);
-                                        // At h = 1 the result is 255 - 215 = 40, which joins the
-                                        // brown band.
-                                        g = (byte)((byte)(0xff)-(byte)Math.Round(215.0*h));
-                                        b = (byte)Math.Round(43 * h);
-                                    }
-                                    else if(pixels1[i] >= 850 && pixels1[i] < 1800)
-                                    {
-                                        r = 108; g = 40; b = 43;
-                                    }
-                                    else
-                                    {
-                                        double h = ((double)pixels1[i] - 1800.0) / 600.0;
-                                        if (h > 1)
-                                            h = 1.0;
-                                        r = (byte)(108 + Math.Round(147.0*h));
-                                        g = (byte)(40 + Math.Round(215.0*h));
-                                        b = (byte)(43 + Math.Round(212.0*h));
-                                    }
-                                    output[i * 3] = r;
-                                    output[i * 3 +1] = g;
-                                    output[i * 3 +2] = b;
-                                }
-                                // Stride 768 = 256 px * 3 bytes for Rgb24.
-                                wb1.WritePixels(new Int32Rect(0, 0, 256, 256), output, 768, 0);
-                                writeableBitmap = wb1;
+                                img.noTile = noTile;
                             }
-                            // Frozen so the bitmap can be used by the UI thread, although it was
-                            // made on this worker.
-                            writeableBitmap.Freeze();
-                            img.Image = writeableBitmap;
-                            stream.Close();
+                            else if(data != null)
+                            {
+                                MemoryStream stream = new MemoryStream(data);
+                                BitmapDecoder bdcr = BitmapDecoder.Create((System.IO.Stream)stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
+                                WriteableBitmap writeableBitmap = new WriteableBitmap(bdcr.Frames.Single());
+                                // DEM tiles hold 16-bit heights that get recoloured. Below 0 is blue,
+                                // 0 to 750 is green brightening from 128 to 255, 750 to 850 blends to
+                                // brown (108, 40, 43), 850 to 1800 is flat brown, and above that it
+                                // fades toward white, reaching it at 2400. Example: 375 gives g = 128
+                                // + 64 = 192.
+                                if(img.layerKey == "DEM")
+                                {
+                                    WriteableBitmap wb1 = new WriteableBitmap(256, 256, 96, 96, PixelFormats.Rgb24, null);
+                                    short[] pixels1 = new short[256 * 256];
+                                    // Stride 2 * 256 assumes a 256 px wide, 16-bit-per-pixel source.
+                                    writeableBitmap.CopyPixels(pixels1, 2 * 256, 0);
+                                    byte[] output = new byte[256 * 256 * 3];
+                                    for(int i = 0;i< pixels1.Length;i++)
+                                    {
+                                        byte r = 0; byte g = 0; byte b = 0; 
+                                        if(pixels1[i] < 0)
+                                        {
+                                            b = 0xff;
+                                        }
+                                        else if(pixels1[i] >= 0 && pixels1[i] <= 750)
+                                        {
+                                            double h = (double)pixels1[i] / 750.0;
+                                            g = (byte)(128.0+ Math.Round(127.0*h));
+                                        }
+                                        else if(pixels1[i] > 750 && pixels1[i] < 850)
+                                        {
+                                            r = 0; g = 0xff; b = 0;
+                                            double h = ((double)pixels1[i] - 750.0) / 100.0;
+                                            r = (byte)Math.Round(108* h);
+                                            // At h = 1 the result is 255 - 215 = 40, which joins the
+                                            // brown band.
+                                            g = (byte)((byte)(0xff)-(byte)Math.Round(215.0*h));
+                                            b = (byte)Math.Round(43 * h);
+                                        }
+                                        else if(pixels1[i] >= 850 && pixels1[i] < 1800)
+                                        {
+                                            r = 108; g = 40; b = 43;
+                                        }
+                                        else
+                                        {
+                                            double h = ((double)pixels1[i] - 1800.0) / 600.0;
+                                            if (h > 1)
+                                                h = 1.0;
+                                            r = (byte)(108 + Math.Round(147.0*h));
+                                            g = (byte)(40 + Math.Round(215.0*h));
+                                            b = (byte)(43 + Math.Round(212.0*h));
+                                        }
+                                        output[i * 3] = r;
+                                        output[i * 3 +1] = g;
+                                        output[i * 3 +2] = b;
+                                    }
+                                    // Stride 768 = 256 px * 3 bytes for Rgb24.
+                                    wb1.WritePixels(new Int32Rect(0, 0, 256, 256), output, 768, 0);
+                                    writeableBitmap = wb1;
+                                }
+                                // Frozen so the bitmap can be used by the UI thread, although it was
+                                // made on this worker.
+                                writeableBitmap.Freeze();
+                                img.Image = writeableBitmap;
+                                stream.Close();
+                            }
+                            // A disk-cache miss leaves InQueue true so the network path below runs.
+                            if(data != null || img.noTile) { 
+                                img.InQueue = false;
+                                if (_tileReady != null)
+                                    callDelegate(_tileReady, new object[2] { this, null });
+                            }
                         }
-                        // A disk-cache miss leaves InQueue true so the network path below runs.
-                        if(data != null || img.noTile) { 
-                            img.InQueue = false;
-                            if (_tileReady != null)
-                                callDelegate(_tileReady, new object[2] { this, null });
+                        catch (Exception)
+                        {
+                            // A corrupt or unreadable cached tile leaves InQueue true, so it is
+                            // fetched from the network below and written to the cache again.
                         }
                     }
                     if (img.InQueue)
@@ -328,7 +338,9 @@ namespace PELLERIX.Maps
                         {
                             // On failure the entry is dropped, so the next getImage call queues it
                             // again.
+                            downloadQueueMutex.WaitOne();
                             imageCache.Remove(img.TileID);
+                            downloadQueueMutex.ReleaseMutex();
                         } 
                         finally
                         {
@@ -343,15 +355,15 @@ namespace PELLERIX.Maps
         }
 
         /// <summary>
-        /// The queue is emptied under the mutex before the dictionary is cleared. Workers may still
-        /// finish a tile they already dequeued.
+        /// The queue and the dictionary are emptied under the mutex. Workers may still finish a
+        /// tile they already dequeued.
         /// </summary>
         public void Clear()
         {
             downloadQueueMutex.WaitOne();
             downloadQueue.Clear();
-            downloadQueueMutex.ReleaseMutex();
             imageCache.Clear();
+            downloadQueueMutex.ReleaseMutex();
         }
 
         public void CheckGarbage(){
@@ -367,6 +379,7 @@ namespace PELLERIX.Maps
             if (!(force || ((DateTime.Now.Ticks - GarbageCollector) > 100000000L)))
                 return;
             GarbageCollector = DateTime.Now.Ticks;
+            downloadQueueMutex.WaitOne();
             List<ulong> deleteKeys = new List<ulong>();
             //cut huge amounts of memory usage
             foreach (KeyValuePair<ulong, ImageTile> kv in imageCache)
@@ -384,7 +397,6 @@ namespace PELLERIX.Maps
                 imageCache.Remove(k);
             }
             //cut download queue from done elements (wich are only in the queue to keep the mem cache up-to-date)
-            downloadQueueMutex.WaitOne();
             // The queue is rebuilt with only the tiles still in view; those dropped are also
             // removed from the cache, so a later request queues them again.
             Queue<ImageTile> tileQueue = new Queue<ImageTile>();

@@ -39,7 +39,7 @@ namespace PELLERIX.Maps
         /// <summary>
         /// Values of 0 or less leave max unchanged; target and start are clamped again afterwards.
         /// </summary>
-        public double MaxDistance { get { return _max; } set { if (value > 0) _max = value; if (_target > _max) TargetDistance = _max; if (_start > _target) StartDistance = _target; OnPropertyChanged("MaxDistance"); } }
+        public double MaxDistance { get { return _max; } set { if (value > 0) _max = value; if (_start > _max) StartDistance = _max; if (_target > _max) TargetDistance = _max; if (_start > _target) StartDistance = _target; OnPropertyChanged("MaxDistance"); } }
 
     }
 }

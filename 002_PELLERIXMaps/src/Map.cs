@@ -85,8 +85,8 @@ namespace PELLERIX.Maps
             AddVisualChild(_root);
             ClipToBounds = true;
 
-            // Disposing stops the download workers of every ImageCache, so it waits for the end of
-            // the application.
+            // Disposing stops the download workers of this map's ImageCache at the end of the
+            // application.
             Dispatcher.ShutdownStarted += (sender, e) => _imageCache.Dispose();
         }
 

@@ -808,9 +808,9 @@ namespace PELLERIX.Maps
             // does not pick a zone through the UTMZone setter.
             if (parent != null)
                 po._utmZone = parent.UTMZone;
-            // A 2D position gets NaN elevation here, not NO_ELEVATION_VALUE as in FromText; ToJSON
-            // compares only against NO_ELEVATION_VALUE.
-            po.Point = new Point3D(p.X, p.Y, Double.NaN);
+            // A 2D position gets NO_ELEVATION_VALUE as in FromText, so ToJSON leaves the altitude
+            // out.
+            po.Point = new Point3D(p.X, p.Y, WMGeo.WMGeo.NO_ELEVATION_VALUE);
             if (name != null)
                 po.Name = name;
             return po;

@@ -225,6 +225,8 @@ namespace PELLERIX.Maps
                     foreach (GeoObject o in e.OldItems)
                     {
                         o.removeFromMap(_map);
+                        o.ObjectChanged -= new EventHandler(po_ObjectChanged);
+                        o.ObjectGeoChanged -= new EventHandler(Po_ObjectGeoChanged);
                         ChangedPoints.Add(new UndoObjectListState(UndoObjectListOperation.uoRemove, 0, o, null));
                     }
                     break;

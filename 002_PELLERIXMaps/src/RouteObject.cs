@@ -183,6 +183,10 @@ namespace PELLERIX.Maps
         public void Clear()
         {
             _wayPoints.Clear();
+            foreach (RouteSegment rs in _routeSegments)
+            {
+                rs.removeFromMap(_map);
+            }
             _routeSegments.Clear();
         }
 

@@ -41,12 +41,17 @@ namespace PELLERIX.Maps
                 return _label;
             }
             // The SizeChanged handler moves from the old label to the new one, so the box is
-            // resized when the label's size changes.
+            // resized when the label's size changes. An old label on the map is taken off, and the
+            // new one gets a tag above the box.
             set
             {
                 if (_label != null)
                 {
                     _label.SizeChanged -= _label_SizeChanged;
+                    if (_map != null)
+                    {
+                        _map.removeObject(_label);
+                    }
                 }
 
                 _label = value;
@@ -54,6 +59,7 @@ namespace PELLERIX.Maps
                 if (_label != null)
                 {
                     _label.SizeChanged += _label_SizeChanged;
+                    _label.Tag = getNextTag();
                 }
 
                 updateGeometry(_map);

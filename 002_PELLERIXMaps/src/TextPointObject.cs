@@ -157,7 +157,16 @@ namespace PELLERIX.Maps
 
         public override void updateGeometry(Map map)
         {
-            if (map == null) return;
+            if ((map == null) || (map.GeneralTransform == null) || (_label == null)) return;
+
+            // After Outline or Label changed, the elements of the old state leave the map and the
+            // current ones are added, tagged and tracked as addToMap does.
+            if (!_ellipses.Contains(_outline ? (FrameworkElement)outlinePath : _label))
+            {
+                foreach (FrameworkElement element in _ellipses) map.removeObject(element);
+                addToMap(map, true);
+                return;
+            }
 
 			// Get mercator position and convert it to view position
 			Point2D mpos = map.mercatorToView(PointMercator);
