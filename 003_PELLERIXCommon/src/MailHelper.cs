@@ -35,20 +35,20 @@ namespace PELLERIX.Common
 
 		/// <summary>
 		/// Builds an alternation of the tags, each followed by whitespace; {"img", "td"} gives
-		/// "/&lt;img[[:space:]]|&lt;td[[:space:]]/i". The counter keeps a "|" off the last entry.
+		/// "(?i)&lt;img\s|&lt;td\s". The counter keeps a "|" off the last entry.
 		/// </summary>
 		string tag_regex(string[] tags)
 		{
-			var ret = "/";
+			var ret = "(?i)";
 			var count = tags.Length;
 
 			foreach (var tag in tags)
 			{
 				count--;
-				ret = ret + "<" + tag + "[[:space:]]" + (count != 0 ? "|" : "");
+				ret = ret + "<" + tag + "\\s" + (count != 0 ? "|" : "");
 			}
 
-			return ret + "/i";
+			return ret;
 		}
 
 
@@ -56,7 +56,7 @@ namespace PELLERIX.Common
 		{
 			Dictionary<string, string> attrs = new Dictionary<string, string>();
 
-			tag = Regex.Replace(tag.Trim(), "/^<[^ ]*/", "").TrimStart();
+			tag = Regex.Replace(tag.Trim(), "^<[^ ]*", "").TrimStart();
 			var pos_start = tag.Length;
 
 			// Caps the loop: protection goes from 100 down to -1 before the break, so at most 101
@@ -66,26 +66,26 @@ namespace PELLERIX.Common
 			while (tag != "")
 			{
 				var attr_value = "";
-				var attr_name = Regex.Matches(tag, "/[[:space:]=>]/")[0].Value;
-				tag = tag.Substring(attr_name.Length, pos_start).TrimStart();
+				var attr_name = Regex.Split(tag, "[\\s=>]")[0];
+				tag = tag.Substring(attr_name.Length).TrimStart();
 
-				if (tag.Substring(0, 1) == "=")
+				if (tag.StartsWith("="))
 				{
-					tag = tag.Substring(1, pos_start).TrimStart();
+					tag = tag.Substring(1).TrimStart();
 
-					if (tag.Substring(0, 1) == "\"")
+					if (tag.StartsWith("\"") || tag.StartsWith("'"))
 					{
-						var split = tag.Substring(1, pos_start).Split('"');
+						var split = tag.Substring(1).Split(new[] { tag[0] }, 2);
 						tag = split[1].TrimStart();
 						attr_value = split[0];
 					}
 					else
 					{
-						var matches = Regex.Matches(tag, "/^([^[:space:]>]*)(.*)/");
+						var matches = Regex.Match(tag, "^([^\\s>]*)(.*)", RegexOptions.Singleline).Groups;
 						attr_value = matches[1].Value.TrimStart();
 						tag = matches[2].Value.TrimStart();
 
-						if (tag.Substring(0, 1) == ">")
+						if (tag.StartsWith(">"))
 						{
 							tag = "";
 						}
@@ -120,11 +120,11 @@ namespace PELLERIX.Common
 
 			for (int i = 1; i < count; i++)
 			{
-				string tag = content.Substring(pos + 1, content.IndexOf(' ', pos + 1)).ToLower();
+				string tag = content.Substring(pos + 1, Regex.Match(content.Substring(pos + 1), "\\s").Index).ToLower();
 
 				pos += tag.Length + parts[i].Length + 2;
 
-				matches = Regex.Matches(parts[i], "/[^>]*/");
+				matches = Regex.Matches(parts[i], "[^>]*");
 
 				var attrs = get_tag_attributes(matches[0].Value);
 
@@ -160,7 +160,7 @@ namespace PELLERIX.Common
 			for (int i = 1; i < count; i++)
 			{
 
-				matches = Regex.Matches(parts[i], "/[^>]*/");
+				matches = Regex.Matches(parts[i], "[^>]*");
 				var attrs = get_tag_attributes(matches[0].Value);
 				var ImgSrc = new ImageData();
 
@@ -183,14 +183,14 @@ namespace PELLERIX.Common
 			parts = content.Split(new string[] { ".src" }, StringSplitOptions.None);
 			count = parts.Length;
 
-			string search1 = "/^[^\"\"]*/";
+			string search1 = "^[^\"']*";
 			for (int i = 1; i < count; i++)
 			{
 				string part = parts[i];
 
 				part = part.Replace("=", "").Trim();
 
-				matches = Regex.Matches(part.Substring(1, part.Length), search1);
+				matches = Regex.Matches(part.Substring(1), search1);
 				var ImgSrc = new ImageData();
 
 				ImgSrc.Ref = matches[0].Value;
@@ -198,7 +198,7 @@ namespace PELLERIX.Common
 				ImgSrc.SubSt_str = ImgSrc.Quotes + ImgSrc.Ref + ImgSrc.Quotes;
 
 				Uri uri = new Uri(ImgSrc.Ref);
-				string extension = uri.AbsolutePath.Substring(uri.AbsolutePath.LastIndexOf('.')).ToLower();
+				string extension = uri.AbsolutePath.Substring(uri.AbsolutePath.LastIndexOf('.') + 1).ToLower();
 				if (extension == "gif" || extension == "jpeg" || extension == "jpg")
 				{
 					if (ImgSrc.Ref != "" && !image_fullpath_list.Contains("|" + ImgSrc.SubSt_str + "|"))
@@ -228,16 +228,16 @@ namespace PELLERIX.Common
 
 			for (int i = 1; i < count; i++)
 			{
-				string tag = content.Substring(pos + 1, content.IndexOf(' ', pos + 1)).ToLower();
+				string tag = content.Substring(pos + 1, Regex.Match(content.Substring(pos + 1), "\\s").Index).ToLower();
 
 				pos += tag.Length + parts[i].Length + 2;
 
-				matches = Regex.Matches(parts[i], "/[^>]*/");
+				matches = Regex.Matches(parts[i], "[^>]*");
 
 				var attrs = get_tag_attributes(matches[0].Value);
 
 				var Href = new HREFData();
-				Href.Ref = attrs.ContainsKey("href") ? attrs["href"] : attrs["action"];
+				Href.Ref = attrs.ContainsKey("href") ? attrs["href"] : attrs.ContainsKey("action") ? attrs["action"] : "";
 				if (Href.Ref != "")
 				{
 					Href.Quotes = parts[i].Substring(parts[i].IndexOf(Href.Ref) - 1, 1) == "\"" ? "\"" : "";
@@ -319,7 +319,7 @@ namespace PELLERIX.Common
 
 			foreach (var data in Media)
 			{
-				string str = absolute ? data.AbsRef : data.CID;
+				string str = absolute ? data.AbsRef : "cid:" + data.CID;
 				// The recorded quotes go back around the new value, so the attribute keeps its
 				// original quoting.
 				_content = _content.Replace(data.SubSt_str, data.Quotes + str + data.Quotes);
@@ -356,21 +356,21 @@ namespace PELLERIX.Common
 					// is searched whole.
 					var _search = item.Substring(0, Math.Min(200, item.Length));
 
-					var tagmatch = Regex.Matches(_search, "/cid:part[^ \"\']*/");
+					var tagmatch = Regex.Matches(_search, "cid:[^ \"\']*");
 
-					if (tagmatch.Count > 0)
+					if (i > 0 && tagmatch.Count > 0)
 					{
 						match = tagmatch[0].Value;
 						var pos = item.IndexOf(match);
-						var m2 = Regex.Matches(_search, "/cid:part([^\\.]*).*/");
-						var newRef = Media[Convert.ToInt32(m2[1].Value)].AbsRef;
+						var m2 = Media.Find(m => "cid:" + m.CID == match);
+						var newRef = m2 != null ? m2.AbsRef : "";
 						if (pos > -1 && newRef != "")
 						{
-							if (newRef.IndexOf("http://") == -1)
+							if (newRef.IndexOf("http://") == -1 && newRef.IndexOf("https://") == -1)
 							{
 								newRef = "http://";
 							}
-							item = item.Substring(0, pos) + newRef + item.Substring(pos + match.Length, item.Length);
+							item = item.Substring(0, pos) + newRef + item.Substring(pos + match.Length);
 						}
 					}
 					// Putting ".src" between parts, and not after the last one, rebuilds the text
@@ -412,7 +412,7 @@ namespace PELLERIX.Common
 				return null;
 
 			Uri uri = new Uri(url);
-			string extension = uri.AbsolutePath.Substring(uri.AbsolutePath.LastIndexOf('.')).ToLower();
+			string extension = uri.AbsolutePath.Substring(uri.AbsolutePath.LastIndexOf('.') + 1).ToLower();
 
 			// Unknown extensions give an empty content type; jpg and jpeg both map to image/jpeg.
 			switch (extension)
