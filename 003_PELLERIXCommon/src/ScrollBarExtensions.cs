@@ -9,9 +9,10 @@ namespace PELLERIX.Common
         {
             var thumbLength = GetThumbLength(s);
             var valueRange = s.Maximum - s.Minimum;
-            // A zero range leaves the thumb no travel, and would divide zero by zero below.
+            // A zero range leaves the thumb no travel, and would divide zero by zero below; the
+            // thumb then sits at its start, as for Value = Minimum.
             if (valueRange == 0)
-                return s.Minimum;
+                return thumbLength/2 + s.Minimum;
             // Maps Value into the span the thumb centre can travel. Example: Min 0, Max 100, thumb
             // 20, Value 50 gives 10 + 50*80/100 = 50.
             return thumbLength/2 + s.Minimum + (s.Value - s.Minimum) * (valueRange - thumbLength) / valueRange;
