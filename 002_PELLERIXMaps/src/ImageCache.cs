@@ -133,9 +133,7 @@ namespace PELLERIX.Maps
                     // Stored before queueing, so a second request for the same handle during a
                     // fast scroll hits the cache and is not queued twice.
                     imageCache[hnd] = img; //to prevent multiple loading of a tile. There may be multiple request due to high speed scroll
-                    downloadQueueMutex.WaitOne();
                     downloadQueue.Enqueue(img);
-                    downloadQueueMutex.ReleaseMutex();
                     return img;
                 }
             }

@@ -15,11 +15,8 @@ namespace PELLERIX.Common
 
         public Template(System.IO.Stream file)
         {
-            // The whole stream is read, as many calls as it takes, and decoded as UTF-8; the
-            // stream is closed afterwards.
-            byte[] buffer = new byte[file.Length];
-            for (int read = 0, got = 1; read < buffer.Length && got > 0; read += got)
-                got = file.Read(buffer, read, buffer.Length - read);
+            // The whole stream is read and decoded as UTF-8; the stream is closed afterwards.
+            byte[] buffer = file.ReadToEndAsBytes();
             mainPart = new Part(System.Text.Encoding.UTF8.GetString(buffer));
             file.Close();
         }

@@ -58,9 +58,7 @@ namespace PELLERIX.Common
         /// </summary>
         public Template2(Stream file, Template2 baseTemplate = null)
         {
-            byte[] buffer = new byte[file.Length];
-            for (int read = 0, got = 1; read < buffer.Length && got > 0; read += got)
-                got = file.Read(buffer, read, buffer.Length - read);
+            byte[] buffer = file.ReadToEndAsBytes();
             // Skips a leading UTF-8 byte order mark (EF BB BF) so it does not end up as the first
             // character of the content.
             if (buffer.Length > 3 && buffer[0] == 0xEF && buffer[1] == 0xBB && buffer[2] == 0xBF)
