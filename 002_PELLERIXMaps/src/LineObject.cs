@@ -1290,27 +1290,27 @@ namespace PELLERIX.Maps
             for (int i = 0; i < _ranges.Count; i++)
             {
                 LineRange lr = _ranges[i];
+                LineRangePath lrp = null;
+                // Range paths are reused by list position, so a range at index i draws into
+                // _rangePolylines[i] when that exists.
+                if (i < _rangePolylines.Count)
+                {
+                    lrp = _rangePolylines[i];
+                }
+                else
+                {
+                    lrp = new LineRangePath();
+                    lrp.Path = new Path() { UseLayoutRounding = true };
+                    lrp.Path.SetBinding(Path.StrokeLineJoinProperty, new Binding("StrokeLineJoin") { Source = this });
+                    lrp.Path.SetBinding(Path.StrokeStartLineCapProperty, new Binding("StrokeStartLineCap") { Source = this });
+                    lrp.Path.SetBinding(Path.StrokeEndLineCapProperty, new Binding("StrokeEndLineCap") { Source = this });
+                    _rangePolylines.Add(lrp);
+                }
                 // A range is drawn only if 0 <= Start < End <= last index. A range failing this
-                // check gets no path update in this pass.
+                // check keeps its path in the list, so every path stays at its range's index, but
+                // the path gets no update in this pass.
                 if ((lr.Start >= 0 && lr.Start < (PointCount - 1)) && (lr.End > lr.Start && lr.End <= (PointCount - 1)))
                 {
-                    LineRangePath lrp = null;
-                    // Range paths are reused by list position, so a range at index i draws into
-                    // _rangePolylines[i] when that exists.
-                    if (i < _rangePolylines.Count)
-                    {
-                        lrp = _rangePolylines[i];
-                    }
-                    else
-                    {
-                        lrp = new LineRangePath();
-                        lrp.Path = new Path() { UseLayoutRounding = true };
-                        lrp.Path.SetBinding(Path.StrokeLineJoinProperty, new Binding("StrokeLineJoin") { Source = this });
-                        lrp.Path.SetBinding(Path.StrokeStartLineCapProperty, new Binding("StrokeStartLineCap") { Source = this });
-                        lrp.Path.SetBinding(Path.StrokeEndLineCapProperty, new Binding("StrokeEndLineCap") { Source = this });
-                        _rangePolylines.Add(lrp);
-                    }
-
                     // The stroke colour depends on the range type (1, 2 or 3). Any other type
                     // keeps the stroke the path already had.
                     switch (lr.Type)

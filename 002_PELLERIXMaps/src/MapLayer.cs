@@ -103,7 +103,10 @@ namespace PELLERIX.Maps
                 r.Close();
                 return c;
             }
-            catch (Exception) { }
+            // Only a missing file gives an empty configuration; a broken or locked one throws,
+            // so a later save cannot overwrite the user's layers with it.
+            catch (System.IO.FileNotFoundException) { }
+            catch (System.IO.DirectoryNotFoundException) { }
             return new MapLayerConfig();
         }
     }

@@ -215,32 +215,33 @@ namespace PELLERIX.Maps
             for (int r = 0; r < _ranges.Count; r++)
             {
                 LineRange range = _ranges[r];
+                // create linerangepolyline object
+                LineRangePath lp = null;
+                // An existing overlay at this index is reused and keeps its colour. The colour
+                // is picked from Type only when the overlay is created: 1 is blue, 2 red, 3
+                // violet, and any other type gets no stroke.
+                if (r < _rangePolylines.Count)
+                {
+                    lp = _rangePolylines[r];
+                }
+                else
+                {
+                    lp = new LineRangePath();
+                    lp.Path = new Path() { UseLayoutRounding = true };
+                    switch (range.Type)
+                    {
+                        case 1: lp.Path.Stroke = Brushes.Blue; break;
+                        case 2: lp.Path.Stroke = Brushes.Red; break;
+                        case 3: lp.Path.Stroke = Brushes.Violet; break;
+                    }
+                    _rangePolylines.Add(lp);
+                    lp.Path.Tag = _lineRangeTag;
+                }
                 // A range is drawn only if it lies within 0..PointCount-1 and is non-empty. Any
-                // other range is skipped silently, and its overlay is neither created nor updated.
+                // other range keeps its overlay in the list, so every overlay stays at its range's
+                // index, but the overlay is not updated.
                 if ((range.Start >= 0) && (range.Start < (this.PointCount - 1)) && (range.End > range.Start) && (range.End <= (this.PointCount - 1)))
                 {
-                    // create linerangepolyline object
-                    LineRangePath lp = null;
-                    // An existing overlay at this index is reused and keeps its colour. The colour
-                    // is picked from Type only when the overlay is created: 1 is blue, 2 red, 3
-                    // violet, and any other type gets no stroke.
-                    if (r < _rangePolylines.Count)
-                    {
-                        lp = _rangePolylines[r];
-                    }
-                    else
-                    {
-                        lp = new LineRangePath();
-                        lp.Path = new Path() { UseLayoutRounding = true };
-                        switch (range.Type)
-                        {
-                            case 1: lp.Path.Stroke = Brushes.Blue; break;
-                            case 2: lp.Path.Stroke = Brushes.Red; break;
-                            case 3: lp.Path.Stroke = Brushes.Violet; break;
-                        }
-                        _rangePolylines.Add(lp);
-                        lp.Path.Tag = _lineRangeTag;
-                    }
                     // now generate polyline part
                     PathGeometry pg = new PathGeometry();
                     PolyLineSegment pls = new PolyLineSegment();

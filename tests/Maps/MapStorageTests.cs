@@ -46,10 +46,10 @@ namespace PELLERIX.Tests.Maps
             Assert.Equal(17, coverage.ZoomTo);
             Assert.Null(MapLayerConfig.load(fname).getMapLayer("ROAD"));
 
-            // A missing or broken file gives an empty configuration.
+            // A missing file gives an empty configuration, a broken one throws.
             Assert.Empty(MapLayerConfig.load(Path.Combine(dir, "missing.xml")).Layers);
             File.WriteAllText(fname, "<MapLayerConfig><Layers>");
-            Assert.Empty(MapLayerConfig.load(fname).Layers);
+            Assert.Throws<InvalidOperationException>(() => MapLayerConfig.load(fname));
         }
 
         [Fact]
