@@ -42,11 +42,11 @@ namespace ElneRel.SmartDispo.BusinessObjects
         /// <summary>
         /// Linear search over the links; returns false for an empty list.
         /// </summary>
-        public bool ContainsAttribute(long attrID)
+        public bool ContainsAttribute(long attrTypeID)
         {
             foreach(AttributeGroup_AttributeType agaType in _attributeTypes)
             {
-                if (attrID == agaType.AttributeTypeID) return true;
+                if (attrTypeID == agaType.AttributeTypeID) return true;
             }
             return false;
         }
