@@ -211,7 +211,6 @@ namespace PELLERIX.Controls
             {
                 Point pos = e.GetPosition(AdornedElement);
                 double right = AdornedElement.RenderSize.Width;
-                double bottom = AdornedElement.RenderSize.Height;
                 // The handle square, the same one OnRender draws. A drag begins only from it and
                 // only past the system drag distance.
                 Rect rect = new Rect(right - 16, 0, 16, 16);

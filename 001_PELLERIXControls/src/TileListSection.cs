@@ -40,8 +40,6 @@ namespace PELLERIX.Controls
 		public static readonly DependencyProperty ExpandedProperty = 
 			DependencyProperty.Register("Expanded", typeof(bool), typeof(TileListSection), new PropertyMetadata(true, (o, e) =>
 			{
-				bool expanded = (bool)e.NewValue;
-
 				(o as TileListSection).UpdateExpandedState();
 			}));
 

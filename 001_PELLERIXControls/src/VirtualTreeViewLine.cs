@@ -55,7 +55,6 @@ namespace PELLERIX.Controls
         /// </summary>
         public static readonly DependencyProperty ExpandedProperty = DependencyProperty.Register("Expanded", typeof(bool), typeof(VirtualTreeViewLine), new PropertyMetadata(true, (o, e) =>
         {
-            bool value = (bool)e.NewValue;
             VirtualTreeViewLine line = (VirtualTreeViewLine)o;
 
             if (e.NewValue != e.OldValue)
