@@ -437,9 +437,7 @@ namespace PELLERIX.Controls
 
             // Text uses the control's font settings. The last argument is pixels per
             // device-independent unit (1.0 at 96 DPI), taken from the screen the control is on.
-            var ret = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), size, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
-
-            return ret;
+            return new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), size, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
         }
     }
 }
