@@ -18,7 +18,7 @@ namespace PELLERIX.Controls
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(VirtualTreeViewColumn), new PropertyMetadata(null));
         public object Header
         {
-            get { return (object)GetValue(HeaderProperty); }
+            get { return GetValue(HeaderProperty); }
             set { SetValue(HeaderProperty, value); }
         }
 
@@ -32,7 +32,7 @@ namespace PELLERIX.Controls
         public static readonly DependencyProperty FooterProperty = DependencyProperty.Register("Footer", typeof(object), typeof(VirtualTreeViewColumn), new PropertyMetadata(null));
         public object Footer
         {
-            get { return (object)GetValue(FooterProperty); }
+            get { return GetValue(FooterProperty); }
             set { SetValue(FooterProperty, value); }
         }
 
