@@ -13,7 +13,7 @@ namespace PELLERIX.Controls
     /// Draws a ring track, a wedge-shaped thumb and the value text onto the template's PART_Canvas.
     /// Value runs clockwise from the top in degrees, with 0 at the top and 90 on the right.
     /// </summary>
-    [System.Windows.TemplatePart(Name = "PART_Canvas", Type = typeof(Canvas))]
+    [System.Windows.TemplatePart(Name = ElementCanvas, Type = typeof(Canvas))]
     public class Dial : Slider
     {
         private const string ElementCanvas = "PART_Canvas";
