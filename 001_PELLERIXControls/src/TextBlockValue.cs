@@ -139,7 +139,7 @@ public class MultiBindingTextBlock : TextBlock
         if (StringFormat is null || StringFormat == "")
             return;
 
-        var num = 0;
+        var braceCount = 0;
         for (var i = 0; i < StringFormat.Length; i++)
         {
             // Every '{' is counted, so "{0} {0}" counts two and an escaped "{{" also counts two.
@@ -147,10 +147,10 @@ public class MultiBindingTextBlock : TextBlock
             // Example: "{0} / {1} V" with two bindings holding 3 and 12 shows "3 / 12 V".
             if (StringFormat[i] == '{')
 
-                num += 1;
+                braceCount += 1;
         }
 
-        if (num != _values.Count)
+        if (braceCount != _values.Count)
         {
             Debug.WriteLine("Unmatching StringFormat within MultiBinding");
             return;
