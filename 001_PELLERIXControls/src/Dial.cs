@@ -296,10 +296,10 @@ namespace PELLERIX.Controls
             // GeometryGroup's default even-odd fill the inner ellipse is left as a hole, which
             // gives a ring.
             Point vertex = new Point(this.ActualWidth / 2, this.ActualHeight / 2);
-            GeometryGroup spokes = new GeometryGroup();
-            spokes.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.05, this.ActualHeight / 2 - this.ActualHeight * 0.05));
-            spokes.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.15, this.ActualHeight / 2 - this.ActualHeight * 0.15));
-            trackPath.Data = spokes;
+            GeometryGroup ring = new GeometryGroup();
+            ring.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.05, this.ActualHeight / 2 - this.ActualHeight * 0.05));
+            ring.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.15, this.ActualHeight / 2 - this.ActualHeight * 0.15));
+            trackPath.Data = ring;
 
             if (thumbPath == null)
             {
