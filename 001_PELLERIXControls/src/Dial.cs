@@ -13,7 +13,7 @@ namespace PELLERIX.Controls
     /// Draws a ring track, a wedge-shaped thumb and the value text onto the template's PART_Canvas.
     /// Value runs clockwise from the top in degrees, with 0 at the top and 90 on the right.
     /// </summary>
-    [System.Windows.TemplatePart(Name = "PART_Canvas", Type = typeof(Canvas))]
+    [System.Windows.TemplatePart(Name = ElementCanvas, Type = typeof(Canvas))]
     public class Dial : Slider
     {
         private const string ElementCanvas = "PART_Canvas";
@@ -296,10 +296,10 @@ namespace PELLERIX.Controls
             // GeometryGroup's default even-odd fill the inner ellipse is left as a hole, which
             // gives a ring.
             Point vertex = new Point(this.ActualWidth / 2, this.ActualHeight / 2);
-            GeometryGroup spokes = new GeometryGroup();
-            spokes.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.05, this.ActualHeight / 2 - this.ActualHeight * 0.05));
-            spokes.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.15, this.ActualHeight / 2 - this.ActualHeight * 0.15));
-            trackPath.Data = spokes;
+            GeometryGroup ring = new GeometryGroup();
+            ring.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.05, this.ActualHeight / 2 - this.ActualHeight * 0.05));
+            ring.Children.Add(new EllipseGeometry(vertex, this.ActualWidth / 2 - this.ActualWidth * 0.15, this.ActualHeight / 2 - this.ActualHeight * 0.15));
+            trackPath.Data = ring;
 
             if (thumbPath == null)
             {
