@@ -22,7 +22,7 @@ namespace PELLERIX.Common
         /// </summary>
         public abstract string Resolve(string subFunction, Dictionary<string, string> parameter, Template2 content);
     }
-    #region Append others Functions
+
     public class TranslateTemplateFunction : TemplateFunction
     {
         /// <summary>
@@ -96,5 +96,4 @@ namespace PELLERIX.Common
             return returnValue;
         }
     }
-    #endregion
 }
