@@ -22,14 +22,14 @@ namespace PELLERIX.Common
             #pragma warning disable CA1416
             // GetHbitmap creates a GDI handle that this method owns and must free. CA1416 is
             // silenced because System.Drawing is Windows-only.
-            IntPtr parmM_hBitmap = icon.ToBitmap().GetHbitmap();
+            IntPtr hBitmap = icon.ToBitmap().GetHbitmap();
             #pragma warning restore CA1416 
 
-            ImageSource imageSource = Imaging.CreateBitmapSourceFromHBitmap(parmM_hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            ImageSource imageSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             // The handle is deleted only after the image source is built. On failure, the
             // exception carries the last Win32 error.
-            if (!DeleteObject(parmM_hBitmap))
+            if (!DeleteObject(hBitmap))
             {
                 throw new Win32Exception();
             }
