@@ -11,13 +11,13 @@ public class StretchPanel : Panel
 {
   private int VisibleChildCount()
   {
-    int num = 0;
+    int count = 0;
     foreach (object child in this.Children)
     {
       if (((UIElement) child).Visibility != Visibility.Collapsed)
-        ++num;
+        ++count;
     }
-    return num;
+    return count;
   }
 
   /// <summary>
@@ -82,28 +82,28 @@ public class StretchPanel : Panel
     double minWidth;
     double maxWidth;
     this.calcSizes(-1.0, out neededSpace, out count, out maxHeight, out minWidth, out maxWidth);
-    double num;
+    double gap;
     do
     {
       // Count children make count+1 gaps, e.g. width 100, needed 70, 2 children gives 10 each.
-      num = (finalSize.Width - neededSpace) / ((double) count + 1.0);
-      if (num < 0.0)
-        num = 0.0;
+      gap = (finalSize.Width - neededSpace) / ((double) count + 1.0);
+      if (gap < 0.0)
+        gap = 0.0;
       // While the gap exceeds the child count, the narrowest children are widened by 1 and the gap
       // is recomputed.
-      if (num > (double) count)
+      if (gap > (double) count)
         this.calcSizes(minWidth + 1.0, out neededSpace, out count, out maxHeight, out minWidth, out maxWidth);
     }
-    while (num > (double) count && minWidth < maxWidth);
-    double num1 = num;
+    while (gap > (double) count && minWidth < maxWidth);
+    double x = gap;
     foreach (UIElement child in this.Children)
     {
       if (child.Visibility != Visibility.Collapsed)
       {
         // Each child gets at least minWidth and the shared maxHeight.
-        Rect finalRect = new Rect(num1, 0.0, child.DesiredSize.Width < minWidth ? minWidth : child.DesiredSize.Width, maxHeight);
+        Rect finalRect = new Rect(x, 0.0, child.DesiredSize.Width < minWidth ? minWidth : child.DesiredSize.Width, maxHeight);
         child.Arrange(finalRect);
-        num1 += finalRect.Width + num;
+        x += finalRect.Width + gap;
       }
     }
     return finalSize;
