@@ -16,5 +16,5 @@ internal static class ShellHelper
   /// <summary>
   /// Lower 16 bits of the pointer value.
   /// </summary>
-  public static uint LoWord(IntPtr ptr) => (uint) ptr & (uint) ushort.MaxValue;
+  public static uint LoWord(IntPtr ptr) => (uint) ptr & ushort.MaxValue;
 }

@@ -12,8 +12,8 @@ public class SortAdorner : Adorner
   /// <summary>
   /// Triangle 10 wide and 5 high; ascending points down, descending points up.
   /// </summary>
-  private static readonly Geometry _AscGeometry = (Geometry) Geometry.Parse("M 0,0 L 10,0 L 5,5 Z");
-  private static readonly Geometry _DescGeometry = (Geometry) Geometry.Parse("M 0,5 L 10,5 L 5,0 Z");
+  private static readonly Geometry _AscGeometry = Geometry.Parse("M 0,0 L 10,0 L 5,5 Z");
+  private static readonly Geometry _DescGeometry = Geometry.Parse("M 0,5 L 10,5 L 5,0 Z");
 
   public ListSortDirection Direction { get; private set; }
 
@@ -33,7 +33,7 @@ public class SortAdorner : Adorner
     // Right-aligns the glyph 15 from the edge and centres its 5-unit height vertically.
     drawingContext.PushTransform(new TranslateTransform(this.AdornedElement.RenderSize.Width - 15.0, (this.AdornedElement.RenderSize.Height - 5.0) / 2.0));
     // Takes the header's foreground brush, so the adorned element must be a Control.
-    drawingContext.DrawGeometry((this.AdornedElement as Control).Foreground, (Pen) null, this.Direction == ListSortDirection.Ascending ? SortAdorner._AscGeometry : SortAdorner._DescGeometry);
+    drawingContext.DrawGeometry((this.AdornedElement as Control).Foreground, null, this.Direction == ListSortDirection.Ascending ? SortAdorner._AscGeometry : SortAdorner._DescGeometry);
     drawingContext.Pop();
   }
 }

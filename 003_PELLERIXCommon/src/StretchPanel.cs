@@ -86,15 +86,15 @@ public class StretchPanel : Panel
     do
     {
       // Count children make count+1 gaps, e.g. width 100, needed 70, 2 children gives 10 each.
-      gap = (finalSize.Width - neededSpace) / ((double) count + 1.0);
+      gap = (finalSize.Width - neededSpace) / (count + 1.0);
       if (gap < 0.0)
         gap = 0.0;
       // While the gap exceeds the child count, the narrowest children are widened by 1 and the gap
       // is recomputed.
-      if (gap > (double) count)
+      if (gap > count)
         this.calcSizes(minWidth + 1.0, out neededSpace, out count, out maxHeight, out minWidth, out maxWidth);
     }
-    while (gap > (double) count && minWidth < maxWidth);
+    while (gap > count && minWidth < maxWidth);
     double x = gap;
     foreach (UIElement child in this.Children)
     {
