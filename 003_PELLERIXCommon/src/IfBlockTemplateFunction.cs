@@ -26,12 +26,12 @@ namespace PELLERIX.Common
             {
                 string commandString = content.Content;
 
-                string result1 = "";
-                string result2 = "";
+                string thenContent = "";
+                string elseContent = "";
 
                 // Scans for leading f:then and f:else child tags and splits them out of the block
-                // body into result1 and result2. Scanning stops at the first f: tag that is not
-                // preceded only by whitespace.
+                // body into thenContent and elseContent. Scanning stops at the first f: tag that
+                // is not preceded only by whitespace.
                 int doublePoint = 0;                
                 while (doublePoint < commandString.Length && doublePoint > -1)
 				{
@@ -64,7 +64,7 @@ namespace PELLERIX.Common
 
                                         if (treeCount == 0)
                                         {
-                                            result1 = commandString.Substring(endPosition + 1, i - (endPosition + 1));
+                                            thenContent = commandString.Substring(endPosition + 1, i - (endPosition + 1));
                                             // Removes the consumed then block and restarts at
                                             // position 0, so the following else check looks at
                                             // what comes after it.
@@ -103,7 +103,7 @@ namespace PELLERIX.Common
 
                                         if (treeCount == 0)
                                         {
-                                            result2 = commandString.Substring(endPosition + 1, i - (endPosition + 1));
+                                            elseContent = commandString.Substring(endPosition + 1, i - (endPosition + 1));
                                             commandString = commandString.Substring(i + endTag.Length);
                                             test = 0;
                                             doublePoint = 0;
@@ -135,19 +135,19 @@ namespace PELLERIX.Common
                 // If it is false and there is no else branch, the result is "".
                 if (ConditionTerm.FromString(parameter["condition"]).Eval(_parentTemplate))
                 {
-                    if (result1.Trim() == "" && result2.Trim() == "")
+                    if (thenContent.Trim() == "" && elseContent.Trim() == "")
                         return content.Render();
-                    else if (result1.Trim() != "")
+                    else if (thenContent.Trim() != "")
 					{
                         // Branch text becomes a child template of the block content, so it
                         // resolves against the same scope.
-                        Template2 template = new Template2(result1, content);
+                        Template2 template = new Template2(thenContent, content);
                         return template.Render();
                     }
                 }
-                else if (result2.Trim() != "")
+                else if (elseContent.Trim() != "")
 				{
-                    Template2 template = new Template2(result2, content);
+                    Template2 template = new Template2(elseContent, content);
                     return template.Render();
                 }
             }
