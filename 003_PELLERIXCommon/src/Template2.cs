@@ -238,8 +238,8 @@ namespace PELLERIX.Common
                         // The key type is taken from the first generic argument, and only int,
                         // long and string keys are supported. Other key types, or an index that
                         // fails to parse, leave the whole collection as the result.
-                        var _v = val.GetType().GenericTypeArguments[0];
-                        if (_v == typeof(int))
+                        var keyType = val.GetType().GenericTypeArguments[0];
+                        if (keyType == typeof(int))
                         {
                             int _p = 0;
                             if (int.TryParse(_lookup, out _p))
@@ -247,7 +247,7 @@ namespace PELLERIX.Common
                                 val = d[_p];
                             }
                         }
-                        else if (_v == typeof(long))
+                        else if (keyType == typeof(long))
                         {
                             long _p = 0;
                             if (long.TryParse(_lookup, out _p))
@@ -255,7 +255,7 @@ namespace PELLERIX.Common
                                 val = d[_p];
                             }
                         }
-                        else if (_v == typeof(string))
+                        else if (keyType == typeof(string))
                         {
                             val = d[_lookup];
                         }
@@ -324,8 +324,8 @@ namespace PELLERIX.Common
                         else if (val is System.Collections.IDictionary)
                         {
                             var d = val as System.Collections.IDictionary;
-                            var _v = val.GetType().GenericTypeArguments[0];
-                            if (_v == typeof(int))
+                            var keyType = val.GetType().GenericTypeArguments[0];
+                            if (keyType == typeof(int))
                             {
                                 int _p = 0;
                                 if (int.TryParse(_lookup, out _p))
@@ -333,7 +333,7 @@ namespace PELLERIX.Common
                                     val = d[_p];
                                 }
                             }
-                            else if (_v == typeof(long))
+                            else if (keyType == typeof(long))
                             {
                                 long _p = 0;
                                 if (long.TryParse(_lookup, out _p))
@@ -341,7 +341,7 @@ namespace PELLERIX.Common
                                     val = d[_p];
                                 }
                             }
-                            else if (_v == typeof(string))
+                            else if (keyType == typeof(string))
                             {
                                 val = d[_lookup];
                             }
