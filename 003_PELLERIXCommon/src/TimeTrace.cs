@@ -27,15 +27,15 @@ namespace PELLERIX.Common
         public static void Step(string comment)
         {    
             // For example, " TRACE: load -> 12.345 ms", with three decimals.
-            string _l = " TRACE: " + comment + " -> " + (DateTime.Now - StartTime).TotalMilliseconds.ToString("F3") + " ms";
+            string line = " TRACE: " + comment + " -> " + (DateTime.Now - StartTime).TotalMilliseconds.ToString("F3") + " ms";
             // Subscribers receive the line instead of Trace output.
             if (_traceMethod != null)
             {
-                _traceMethod.Invoke(_l);
+                _traceMethod.Invoke(line);
             }
             else
             {
-                Trace.WriteLine(_l);
+                Trace.WriteLine(line);
             }
             StartTime = DateTime.Now;
             
