@@ -36,11 +36,11 @@ namespace PELLERIX.Common
                     // Language entries without labels are skipped.
                     if (lK.index == langKey && lK.label != null)
                     {
-                        foreach (T3locallangDataLanguageKeyLabel lK2 in lK.label)
+                        foreach (T3locallangDataLanguageKeyLabel label in lK.label)
                         {
-                            if (lK2.index == key)
+                            if (label.index == key)
                             {
-                                return lK2.Value;
+                                return label.Value;
                             }
                         }
                     }
@@ -49,11 +49,11 @@ namespace PELLERIX.Common
                 {
                     if (lK.index == "default" && lK.label != null)
                     {
-                        foreach (T3locallangDataLanguageKeyLabel lK2 in lK.label)
+                        foreach (T3locallangDataLanguageKeyLabel label in lK.label)
                         {
-                            if (lK2.index == key)
+                            if (label.index == key)
                             {
-                                return lK2.Value;
+                                return label.Value;
                             }
                         }
                     }
