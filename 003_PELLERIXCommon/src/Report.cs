@@ -31,11 +31,11 @@ namespace PELLERIX.Common
                 // opened.
                 File.Delete(filename);
                 XpsDocument xpsd = new XpsDocument(filename, FileAccess.ReadWrite, CompressionOption.Maximum);
-                System.Windows.Xps.XpsDocumentWriter rsm = XpsDocument.CreateXpsDocumentWriter(xpsd);
+                System.Windows.Xps.XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(xpsd);
                 // Pagination follows the FlowDocument's current page size and columns, so those
                 // should be set before calling.
                 DocumentPaginator paginatorSource = ((IDocumentPaginatorSource)doc).DocumentPaginator;
-                rsm.Write(paginatorSource);
+                writer.Write(paginatorSource);
                 // The package must be closed for the file to be complete; on an exception it is
                 // left unclosed and false is returned.
                 xpsd.Close();
