@@ -34,8 +34,8 @@ namespace PELLERIX.Common
                 System.Windows.Xps.XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(xpsd);
                 // Pagination follows the FlowDocument's current page size and columns, so those
                 // should be set before calling.
-                DocumentPaginator paginatorSource = ((IDocumentPaginatorSource)doc).DocumentPaginator;
-                writer.Write(paginatorSource);
+                DocumentPaginator paginator = ((IDocumentPaginatorSource)doc).DocumentPaginator;
+                writer.Write(paginator);
                 // The package must be closed for the file to be complete; on an exception it is
                 // left unclosed and false is returned.
                 xpsd.Close();
