@@ -57,7 +57,6 @@ namespace PELLERIX.Common
 			Dictionary<string, string> attrs = new Dictionary<string, string>();
 
 			tag = Regex.Replace(tag.Trim(), "^<[^ ]*", "").TrimStart();
-			var pos_start = tag.Length;
 
 			// Caps the loop: protection goes from 100 down to -1 before the break, so at most 101
 			// attributes are read.
@@ -387,8 +386,7 @@ namespace PELLERIX.Common
 
 			foreach (var data in Hrefs)
 			{
-				string newRef = data.AbsRef;
-				_content = _content.Replace(data.SubstStr, data.Quotes + newRef + data.Quotes);
+				_content = _content.Replace(data.SubstStr, data.Quotes + data.AbsRef + data.Quotes);
 			}
 
 

@@ -202,8 +202,7 @@ namespace PELLERIX.Common
 
                 if (begin > -1 && end > begin)
                 {
-                    Part returnValue = new Part(this.content.Substring(begin, end - begin));
-                    return returnValue;
+                    return new Part(this.content.Substring(begin, end - begin));
                 }
                 return null;
             }
