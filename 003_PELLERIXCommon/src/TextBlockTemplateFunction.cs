@@ -96,8 +96,8 @@ namespace PELLERIX.Common
                 case "linebreak":
                     {
                         val = content.Render();
-                        var b = val.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
-                        val = string.Join("<br />", b);
+                        var lines = val.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+                        val = string.Join("<br />", lines);
                         break;
                     }
                 // A null or unknown sub-function renders the body unchanged.

@@ -109,8 +109,8 @@ namespace PELLERIX.Common
                         {
                             // "\r\n" is listed first so a Windows line end becomes one break, not
                             // two: "a\r\nb" gives "a<br />b".
-                            var b = output.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
-                            output = string.Join("<br />", b);
+                            var lines = output.Split(new string[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
+                            output = string.Join("<br />", lines);
                             break;
                         }
                 }
