@@ -487,7 +487,7 @@ namespace PELLERIX.Maps
         {
             if (map == null) return;
             Point2D mercatorLocation = map.mercatorToView(PointMercator);
-            System.Windows.Point OracleLocation = map.GeneralTransform.Transform(new System.Windows.Point(mercatorLocation.X, mercatorLocation.Y));
+            System.Windows.Point pixelLocation = map.GeneralTransform.Transform(new System.Windows.Point(mercatorLocation.X, mercatorLocation.Y));
 
             if (_geometry == null)
                 _geometry = new Path();
@@ -584,8 +584,8 @@ namespace PELLERIX.Maps
                 }
                 // The shape is centred on the projected position by moving it back by half its
                 // size.
-                Canvas.SetLeft(_geometry, OracleLocation.X - _poiSize / 2);
-                Canvas.SetTop(_geometry, OracleLocation.Y - _poiSize / 2);
+                Canvas.SetLeft(_geometry, pixelLocation.X - _poiSize / 2);
+                Canvas.SetTop(_geometry, pixelLocation.Y - _poiSize / 2);
                 _geometry.Stroke = this.Selected ? this.SelectedStroke : this.Stroke;
                 _geometry.StrokeThickness = this.Selected ? this.SelectedStrokeThickness : this.StrokeThickness;
                 _geometry.Fill = this.Hover ? this._hoverFill : this.Fill;
@@ -595,8 +595,8 @@ namespace PELLERIX.Maps
             else
             {
                 _geometry.Data = new EllipseGeometry(new Rect(new System.Windows.Size(_poiSize, _poiSize)));
-                Canvas.SetLeft(_geometry, OracleLocation.X - _poiSize / 2);
-                Canvas.SetTop(_geometry, OracleLocation.Y - _poiSize / 2);
+                Canvas.SetLeft(_geometry, pixelLocation.X - _poiSize / 2);
+                Canvas.SetTop(_geometry, pixelLocation.Y - _poiSize / 2);
                 _geometry.Stroke = this.Selected ? this.SelectedStroke : this.Stroke;
                 _geometry.StrokeThickness = this.Selected ? this.SelectedStrokeThickness : this.StrokeThickness;
                 _geometry.Fill = this.Hover ? this._hoverFill : this.Fill;
@@ -608,8 +608,8 @@ namespace PELLERIX.Maps
                 if (_dirPoly != null)
                 {
                     (_dirPoly.RenderTransform as RotateTransform).Angle = map.MapPanel.Rotation.Angle;
-                    Canvas.SetLeft(_dirPoly, OracleLocation.X);
-                    Canvas.SetTop(_dirPoly, OracleLocation.Y);
+                    Canvas.SetLeft(_dirPoly, pixelLocation.X);
+                    Canvas.SetTop(_dirPoly, pixelLocation.Y);
                 }
             }
         }
@@ -709,7 +709,7 @@ namespace PELLERIX.Maps
                 if (WayPointDirection != null)
                 {
                     Point2D mercatorLocation = map.mercatorToView(PointMercator);
-                    System.Windows.Point OracleLocation = map.GeneralTransform.Transform(new System.Windows.Point(mercatorLocation.X, mercatorLocation.Y));
+                    System.Windows.Point pixelLocation = map.GeneralTransform.Transform(new System.Windows.Point(mercatorLocation.X, mercatorLocation.Y));
                     Vector2D VehicleDir = (Vector2D)WayPointDirection;
                     if (_dirPoly == null)
                     {
@@ -734,8 +734,8 @@ namespace PELLERIX.Maps
                     _dirPoly.Points.Add(new System.Windows.Point(RightBack.X, RightBack.Y));
                     _dirPoly.Fill = Brushes.Black;
                     (_dirPoly.RenderTransform as RotateTransform).Angle = map.MapPanel.Rotation.Angle;
-                    Canvas.SetLeft(_dirPoly, OracleLocation.X);
-                    Canvas.SetTop(_dirPoly, OracleLocation.Y);
+                    Canvas.SetLeft(_dirPoly, pixelLocation.X);
+                    Canvas.SetTop(_dirPoly, pixelLocation.Y);
                     map.addObject(_dirPoly);
                     _ellipses.Add(_dirPoly);
                 }
