@@ -476,9 +476,9 @@ namespace PELLERIX.Maps
                 {
                     line.UTMZone = _utmZone;
                 }
-                foreach (PointObject line in _routePoints)
+                foreach (PointObject po in _routePoints)
                 {
-                    line.UTMZone = _utmZone;
+                    po.UTMZone = _utmZone;
                 }
             }
         }
