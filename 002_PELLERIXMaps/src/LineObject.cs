@@ -1053,14 +1053,14 @@ namespace PELLERIX.Maps
                 Vector2D ve = new Vector2D();
                 for (int i1 = 0; i1 < _points.Count; i1++)
                 {
-                    PointObject i = _points[i1];
-                    Point2D p = map.mercatorToView(i.PointMercator);
+                    PointObject po = _points[i1];
+                    Point2D p = map.mercatorToView(po.PointMercator);
                     // A point is hidden if it is outside the extended view. Inner points are also
                     // hidden at or below ShowEditPointsZoomLevel. Start and end points stay
                     // visible at that zoom only when showStartAndEndPoints is on.
                     if (!map.pointInViewExtended(p) || ((((!showStartAndEndPoints) || (i1 != 0 && i1 != _points.Count - 1)) && map.ZoomLevel <= Map.ShowEditPointsZoomLevel)))
                     {
-                        i.removeFromMap(map);
+                        po.removeFromMap(map);
                     }
                     else
                     {
@@ -1072,26 +1072,26 @@ namespace PELLERIX.Maps
                                 // the direction of the segment before it.
                                 ve = map.mercatorToView(_points[i1 + 1].PointMercator) - p;
                             }
-                            i.WayPointDirection = ve.getNormalized();
+                            po.WayPointDirection = ve.getNormalized();
                             LineRange lr = getRangeFromPoint(i1);
                             // A point inside a range takes the range's marker colour, which
                             // overrides the start, end and normal fills.
                             if (lr != null)
                             {
-                                i.Fill = lr.MarkerColor;
+                                po.Fill = lr.MarkerColor;
                             }
                             else
                             {
                                 if (i1 == 0)
-                                    i.Fill = StartEditPointFill;
+                                    po.Fill = StartEditPointFill;
                                 else if (i1 == _points.Count - 1)
-                                    i.Fill = EndEditPointFill;
+                                    po.Fill = EndEditPointFill;
                                 else
-                                    i.Fill = EditPointFill;
+                                    po.Fill = EditPointFill;
                             }
 
 
-                            i.addToMap(map, false);
+                            po.addToMap(map, false);
                         }
                     }
                 }
@@ -1100,9 +1100,9 @@ namespace PELLERIX.Maps
             }
             else
             {
-                foreach (PointObject i in _points)
+                foreach (PointObject po in _points)
                 {
-                    i.removeFromMap(map);
+                    po.removeFromMap(map);
                 }
             }
             foreach (LineRangePath lrp in _rangePolylines)
@@ -1187,14 +1187,14 @@ namespace PELLERIX.Maps
             double distSum = 0;
             Point2D prev = new Point2D();
 
-            foreach (PointObject i in _points)
+            foreach (PointObject po in _points)
             {
-                Point2D p = _map.mercatorToView(i.PointMercator);
+                Point2D p = _map.mercatorToView(po.PointMercator);
                 if (first)
                 {
                     prev = p;
                     firstP = new System.Windows.Point(p.X, p.Y);
-                    distSum = i.Distance;
+                    distSum = po.Distance;
                     first = false;
                 }
                 else
@@ -1202,9 +1202,9 @@ namespace PELLERIX.Maps
                     // distPrev is the length of the segment ending at this point, and distAfter is
                     // the cumulative distance at this point. For the first point both stay 0, so
                     // it joins the progress path whenever ProgressValue is above 0.
-                    distPrev = i.Distance - distSum;
-                    distAfter = i.Distance;
-                    distSum = i.Distance;
+                    distPrev = po.Distance - distSum;
+                    distAfter = po.Distance;
+                    distSum = po.Distance;
                 }
 
                 ca = p;
@@ -1476,9 +1476,9 @@ namespace PELLERIX.Maps
         {
             base.ClearChangedValues();
             ChangedRanges = new List<UndoObjectListState>();
-            foreach (PointObject i in _points)
+            foreach (PointObject po in _points)
             {
-                i.ClearChangedValues();
+                po.ClearChangedValues();
             }
             ChangedPoints = new List<UndoObjectListState>();
         }
