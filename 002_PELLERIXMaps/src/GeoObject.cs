@@ -309,7 +309,7 @@ namespace PELLERIX.Maps
 
         public object ContextMenuDataContext
         {
-            get { return (object)GetValue(ContextMenuDataContextProperty); }
+            get { return GetValue(ContextMenuDataContextProperty); }
             set { SetValue(ContextMenuDataContextProperty, value); }
         }
 

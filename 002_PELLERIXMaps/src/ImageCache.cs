@@ -170,7 +170,7 @@ namespace PELLERIX.Maps
                             else if(data != null)
                             {
                                 MemoryStream stream = new MemoryStream(data);
-                                BitmapDecoder bdcr = BitmapDecoder.Create((System.IO.Stream)stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
+                                BitmapDecoder bdcr = BitmapDecoder.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
                                 WriteableBitmap writeableBitmap = new WriteableBitmap(bdcr.Frames.Single());
                                 // DEM tiles hold 16-bit heights that get recoloured. Below 0 is blue,
                                 // 0 to 750 is green brightening from 128 to 255, 750 to 850 blends to
@@ -272,7 +272,7 @@ namespace PELLERIX.Maps
                                 BinaryReader reader = new BinaryReader(strm);
                                 byte[] data = reader.ReadBytes((int)bytes);
                                 MemoryStream stream = new MemoryStream(data);
-                                BitmapDecoder bdcr = BitmapDecoder.Create((System.IO.Stream)stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
+                                BitmapDecoder bdcr = BitmapDecoder.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
                                 WriteableBitmap writeableBitmap = new WriteableBitmap(bdcr.Frames.Single());
                                 if (img.layerKey == "DEM")
                                 {

@@ -1699,7 +1699,7 @@ namespace PELLERIX.Maps
             IGeometryObject geoobj = null;
             try
             {
-                Feature feature = (Feature)JsonConvert.DeserializeObject<Feature>(json);
+                Feature feature = JsonConvert.DeserializeObject<Feature>(json);
                 if (feature != null)
                 {
                     geoobj = feature.Geometry;
@@ -1712,7 +1712,7 @@ namespace PELLERIX.Maps
             {
                 try
                 {
-                    geoobj = (GeoJSON.Net.Geometry.MultiPoint)JsonConvert.DeserializeObject<GeoJSON.Net.Geometry.MultiPoint>(json);
+                    geoobj = JsonConvert.DeserializeObject<GeoJSON.Net.Geometry.MultiPoint>(json);
                 }
                 catch (Exception)
                 {
@@ -1721,7 +1721,7 @@ namespace PELLERIX.Maps
                 {
                     try
                     {
-                        geoobj = (GeoJSON.Net.Geometry.LineString)JsonConvert.DeserializeObject<GeoJSON.Net.Geometry.LineString>(json);
+                        geoobj = JsonConvert.DeserializeObject<GeoJSON.Net.Geometry.LineString>(json);
                     }
                     catch (Exception)
                     {

@@ -56,7 +56,7 @@ namespace PELLERIX.Maps
 
         public bool UseSession
         {
-            get { return ParentMap == null ? false : (bool)(ParentMap.UseSession); }
+            get { return ParentMap == null ? false : ParentMap.UseSession; }
             set { }
         }
 
@@ -155,7 +155,7 @@ namespace PELLERIX.Maps
             {
                 x = 0; y = 0; w = 256; h = 256;
                 int step=256;
-                int level = (int)(handle.getLevel() )- n;
+                int level = handle.getLevel() - n;
                 // The clamp stops the walk at level 1, so w and h show how many levels were
                 // actually climbed.
                 if (level < 1) level = 1;
