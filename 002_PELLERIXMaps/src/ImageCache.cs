@@ -391,7 +391,6 @@ namespace PELLERIX.Maps
             }
             foreach (ulong k in deleteKeys)
             {
-                ImageTile t = imageCache[k];
                 imageCache.Remove(k);
             }
             //cut download queue from done elements (wich are only in the queue to keep the mem cache up-to-date)

@@ -1173,7 +1173,6 @@ namespace PELLERIX.Maps
                 return;
             }
 
-            Point2D ca = new Point2D();
             bool first = true;
             bool firstProgress = true;
             PathGeometry pg = new PathGeometry();
@@ -1207,7 +1206,6 @@ namespace PELLERIX.Maps
                     distSum = po.Distance;
                 }
 
-                ca = p;
                 // Each point's Distance is taken as its cumulative distance along the line. Points
                 // with a cumulative distance below ProgressValue go to the progress path, and the
                 // rest go to the normal path.

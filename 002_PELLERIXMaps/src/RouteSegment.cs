@@ -74,7 +74,6 @@ namespace PELLERIX.Maps
             if (_map == null)
                 return;
             
-            Point2D prevPt = new Point2D();
             bool firstPoint = true;
 
             PathGeometry polyLineGeometry = new PathGeometry();
@@ -92,7 +91,6 @@ namespace PELLERIX.Maps
                         firstPoint = false;
                     }
 
-                    prevPt = pt;
                     polyLineSegment.Points.Add(new System.Windows.Point(pt.X, pt.Y));
                 }
             }
