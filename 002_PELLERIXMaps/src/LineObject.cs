@@ -1514,8 +1514,7 @@ namespace PELLERIX.Maps
                 for (int oi = lus.Points.Count - 1; oi >= 0; oi--)
                 {
                     UndoObjectListState uol = lus.Points[oi];
-                    UndoObjectListOperation uol_op = uol.Operation;
-                    switch (uol_op)
+                    switch (uol.Operation)
                     {
                         case UndoObjectListOperation.uoAdd:
                         case UndoObjectListOperation.uoInsert:
@@ -1586,8 +1585,7 @@ namespace PELLERIX.Maps
                 for (int oi = lus.Ranges.Count - 1; oi >= 0; oi--)
                 {
                     UndoObjectListState uol = lus.Ranges[oi];
-                    UndoObjectListOperation uol_op = uol.Operation;
-                    switch (uol_op)
+                    switch (uol.Operation)
                     {
                         case UndoObjectListOperation.uoAdd:
                         case UndoObjectListOperation.uoInsert:

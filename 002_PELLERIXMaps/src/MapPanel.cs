@@ -164,8 +164,7 @@ namespace PELLERIX.Maps
 
                 while (handlePart.getLevel() > level)
                 {
-                    byte h0 = handlePart.getNum();
-                    handles.Add(h0);
+                    handles.Add(handlePart.getNum());
                     handlePart = handlePart.getParent();
                 }
 
@@ -174,20 +173,19 @@ namespace PELLERIX.Maps
                     var part = handles[i];
                     // Each level down halves the step: 128, 64, 32 and so on.
                     step = step >> 1;
-                    int step0 = step;
                     switch (part)
                     {
                         case 0: 
                             break;
                         case 1: 
-                            x += step0;
+                            x += step;
                             break;
                         case 2: 
-                            y += step0;
+                            y += step;
                             break;
                         case 3:
-                            x += step0;
-                            y += step0;
+                            x += step;
+                            y += step;
                             break;
                     }
                     w = step;

@@ -748,8 +748,7 @@ namespace PELLERIX.Maps
         public override void calculateBoundingBox()
         {
             // A point has a zero-area box in Mercator coordinates.
-            Box2D mercBox = new Box2D(PointMercator, PointMercator);
-            BoundingBox = mercBox;
+            BoundingBox = new Box2D(PointMercator, PointMercator);
         }
 
         /// <summary>
