@@ -156,8 +156,8 @@ namespace PELLERIX.Maps
 				XmlElement resSets = Helper.getElement(xdoc.DocumentElement, "ResourceSets", false);
 				XmlElement resSet = Helper.getElement(resSets, "ResourceSet", false);
 				XmlElement res = Helper.getElement(resSet, "Resources", false);
-				XmlElement response1 = Helper.getElement(res, "CompressedPointList", false);
-				string str = Helper.getElementValue(response1, "Value", false);
+				XmlElement compressedPointList = Helper.getElement(res, "CompressedPointList", false);
+				string str = Helper.getElementValue(compressedPointList, "Value", false);
 				// encode points locally
 				string loc = encodePoints(points);
 				if (loc == str)
@@ -200,18 +200,18 @@ namespace PELLERIX.Maps
 				latDiff = latDiff << 1 ^ latDiff >> 31;
 				lonDiff = lonDiff << 1 ^ lonDiff >> 31;
 				// Pairs both values into one number; lat 1, lon 2 gives 3*4/2+1 = 7.
-				long result2 = (latDiff + lonDiff) * (latDiff + lonDiff + 1) / 2 + latDiff;
+				long combined = (latDiff + lonDiff) * (latDiff + lonDiff + 1) / 2 + latDiff;
 				// Emits 5-bit groups, lowest first, adding 32 when more follow. A pair equal to
 				// zero emits nothing, so a repeated point leaves no character.
-				while (result2 > 0)
+				while (combined > 0)
 				{
-					int val1 = (int)(result2 % 32);
-					result2 /= 32;
-					if (result2 > 0)
+					int chunk = (int)(combined % 32);
+					combined /= 32;
+					if (combined > 0)
 					{
-						val1 += 32;
+						chunk += 32;
 					}
-					result += "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789_-"[val1];
+					result += "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789_-"[chunk];
 				}
 			}
 
