@@ -43,7 +43,7 @@ namespace PELLERIX.Maps
         /// Tick of the last garbage pass; CheckGarbage uses it to run at most once every 10 s
         /// unless forced.
         /// </summary>
-        private long GarbageCollector = DateTime.Now.Ticks;
+        private long lastGarbageCheck = DateTime.Now.Ticks;
         private Queue<ImageTile> downloadQueue = new Queue<ImageTile>();
         private Mutex downloadQueueMutex = new Mutex();
         private MapCaching caching;
@@ -374,9 +374,9 @@ namespace PELLERIX.Maps
         /// </summary>
         public void CheckGarbage(bool force)
         {
-            if (!(force || ((DateTime.Now.Ticks - GarbageCollector) > 100000000L)))
+            if (!(force || ((DateTime.Now.Ticks - lastGarbageCheck) > 100000000L)))
                 return;
-            GarbageCollector = DateTime.Now.Ticks;
+            lastGarbageCheck = DateTime.Now.Ticks;
             downloadQueueMutex.WaitOne();
             List<ulong> deleteKeys = new List<ulong>();
             //cut huge amounts of memory usage
