@@ -306,12 +306,12 @@ namespace PELLERIX.Maps
 
 		public override int GetLevel(Point2D p)
 		{
-			return 11;
+			return GeoDemSource.Level;
 		}
 
 		public override int GetLevel(Point3D p)
 		{
-			return 11;
+			return GeoDemSource.Level;
 		}
 	}
 }
