@@ -13,25 +13,25 @@ namespace PELLERIX.Maps
     {
         public UIElementPointObject() : base(PointType.ptPOI)
         {
-            _image = null;
+            _element = null;
             _scale = new Vector2D(1, 1);
             _center = new Point2D(0.5, 0.5);
             // Default size before Scale is applied.
-            _imageSize = new Size(24, 24);
+            _elementSize = new Size(24, 24);
         }
 
         #region Public Properties
 
         public UIElement UIElement
         {
-            get { return _image; }
-            set { _image = value; OnPropertyChanged("UIElement"); }
+            get { return _element; }
+            set { _element = value; OnPropertyChanged("UIElement"); }
         }
 
         public Size UIElementSize
         {
-            get { return _imageSize; }
-            set { _imageSize = value; OnPropertyChanged("UIElementSize"); }
+            get { return _elementSize; }
+            set { _elementSize = value; OnPropertyChanged("UIElementSize"); }
         }
 
         public Vector2D Scale
@@ -55,12 +55,12 @@ namespace PELLERIX.Maps
         {
             base.SelectedChanged();
             // Selected (10) stays above highlighted (8), which stays above the rest (0).
-            if (_image != null) Canvas.SetZIndex(_image, Selected ? 10 : Highlight ? 8 : 0);
+            if (_element != null) Canvas.SetZIndex(_element, Selected ? 10 : Highlight ? 8 : 0);
         }
 
         protected override void HighlightChanged()
         {
-            if (_image != null) Canvas.SetZIndex(_image, Selected ? 10 : Highlight ? 8 : 0);
+            if (_element != null) Canvas.SetZIndex(_element, Selected ? 10 : Highlight ? 8 : 0);
         }
 
         public override void addToMap(Map map, Boolean sortObjects)
@@ -71,38 +71,38 @@ namespace PELLERIX.Maps
 
             _ellipses.Clear();
 
-            if ((_image == null) || (map.GeneralTransform == null)) return;
+            if ((_element == null) || (map.GeneralTransform == null)) return;
 
 			// Get mercator position and convert it to view position
 			Point2D mpos = map.mercatorToView(PointMercator);
 			
 			Point pos = map.GeneralTransform.Transform(new Point(mpos.X, mpos.Y));
 
-            (_image as FrameworkElement).Width = _imageSize.Width * _scale.X;
-            (_image as FrameworkElement).Height = _imageSize.Height * _scale.Y;
+            (_element as FrameworkElement).Width = _elementSize.Width * _scale.X;
+            (_element as FrameworkElement).Height = _elementSize.Height * _scale.Y;
             // Set here as well, so a newly added element matches Visible without waiting for
             // VisibleChanged.
-            _image.Visibility = Visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            _element.Visibility = Visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
             // Example: 24x24 at Scale (2, 1) is 48x24, and Center (0.5, 0.5) puts Left at pos.X -
             // 24 and Top at pos.Y - 12.
-            Canvas.SetLeft(_image, pos.X - (_image as FrameworkElement).Width * _center.X);
-            Canvas.SetTop(_image, pos.Y - (_image as FrameworkElement).Height * _center.Y);
+            Canvas.SetLeft(_element, pos.X - (_element as FrameworkElement).Width * _center.X);
+            Canvas.SetTop(_element, pos.Y - (_element as FrameworkElement).Height * _center.Y);
 
             // An element already on this canvas is not added twice and keeps its Tag.
-            if (!map.ObjectCanvas.Children.Contains(_image))
+            if (!map.ObjectCanvas.Children.Contains(_element))
             {
-                (_image as FrameworkElement).Tag = getNextTag();
-                map.addObject(_image as FrameworkElement);
+                (_element as FrameworkElement).Tag = getNextTag();
+                map.addObject(_element as FrameworkElement);
             }
-            _ellipses.Add(_image as FrameworkElement);
+            _ellipses.Add(_element as FrameworkElement);
         }
 
         public override void removeFromMap(Map map)
         {
             if (map == null) return;
 
-            map.removeObject(_image);
+            map.removeObject(_element);
             // Base removal runs after the element is taken off the map.
             base.removeFromMap(map);
         }
@@ -116,25 +116,25 @@ namespace PELLERIX.Maps
 			
 			Point pos = map.GeneralTransform.Transform(new Point(mpos.X, mpos.Y));
 			
-			if (_image != null)
+			if (_element != null)
             {
                 // Uses the Width and Height set by addToMap, so size changes need addToMap again.
-                Canvas.SetLeft(_image, pos.X - (_image as FrameworkElement).Width * _center.X);
-                Canvas.SetTop(_image, pos.Y - (_image as FrameworkElement).Height * _center.Y);
+                Canvas.SetLeft(_element, pos.X - (_element as FrameworkElement).Width * _center.X);
+                Canvas.SetTop(_element, pos.Y - (_element as FrameworkElement).Height * _center.Y);
             }
         }
 
         protected override void VisibleChanged()
         {
-            if (_image != null) _image.Visibility = Visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            if (_element != null) _element.Visibility = Visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         #endregion
 
         #region Variables
 
-        private UIElement _image;
-        private Size _imageSize;
+        private UIElement _element;
+        private Size _elementSize;
         private Vector2D _scale;
         private Point2D _center;
 
