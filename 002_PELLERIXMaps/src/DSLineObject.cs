@@ -169,12 +169,12 @@ namespace PELLERIX.Maps
 				// line.
 				if (_data != null && _data is INotifyCollectionChanged)
 				{
-					(_data as INotifyCollectionChanged).CollectionChanged -= Series_CollectionChanged;
+					(_data as INotifyCollectionChanged).CollectionChanged -= Data_CollectionChanged;
 				}
 				_data = value;
 				if (_data is INotifyCollectionChanged)
 				{
-					(_data as INotifyCollectionChanged).CollectionChanged += Series_CollectionChanged;
+					(_data as INotifyCollectionChanged).CollectionChanged += Data_CollectionChanged;
 				}
 				updatePropertyInfos();
 				loadData();
@@ -188,7 +188,7 @@ namespace PELLERIX.Maps
 		/// Reloads all points on any change unless StopCollectionChanged is set; the changed flag
 		/// is raised either way.
 		/// </summary>
-		private void Series_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		private void Data_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             _dataChanged = true;
             if (this.StopCollectionChanged == false)
