@@ -206,10 +206,10 @@ namespace PELLERIX.Maps
             var tile = imageCache.getImage(hnd.getUInt(), false);
             if (tile != null)
             {
-                Box2D box1 = QuadTile64.getBBox(quadBox, hnd);
+                Box2D box = QuadTile64.getBBox(quadBox, hnd);
                 // Flips y so north is up on the canvas, and adds 1/256 of a tile to width and
                 // height to hide seams between tiles.
-                System.Windows.Rect rect = new System.Windows.Rect(box1.XMin + 180, -box1.YMin - box1.Height + 180, box1.Width + box1.Width / 256, box1.Height + box1.Height / 256);
+                System.Windows.Rect rect = new System.Windows.Rect(box.XMin + 180, -box.YMin - box.Height + 180, box.Width + box.Width / 256, box.Height + box.Height / 256);
 
                 if (tile.InQueue || tile.noTile || tile.Image == null)
                 {
