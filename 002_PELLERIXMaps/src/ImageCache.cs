@@ -43,7 +43,7 @@ namespace PELLERIX.Maps
         /// Tick of the last garbage pass; CheckGarbage uses it to run at most once every 10 s
         /// unless forced.
         /// </summary>
-        private long GarbageCollector = DateTime.Now.Ticks;
+        private long lastGarbageCheck = DateTime.Now.Ticks;
         private Queue<ImageTile> downloadQueue = new Queue<ImageTile>();
         private Mutex downloadQueueMutex = new Mutex();
         private MapCaching caching;
@@ -170,7 +170,7 @@ namespace PELLERIX.Maps
                             else if(data != null)
                             {
                                 MemoryStream stream = new MemoryStream(data);
-                                BitmapDecoder bdcr = BitmapDecoder.Create((System.IO.Stream)stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
+                                BitmapDecoder bdcr = BitmapDecoder.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
                                 WriteableBitmap writeableBitmap = new WriteableBitmap(bdcr.Frames.Single());
                                 // DEM tiles hold 16-bit heights that get recoloured. Below 0 is blue,
                                 // 0 to 750 is green brightening from 128 to 255, 750 to 850 blends to
@@ -272,7 +272,7 @@ namespace PELLERIX.Maps
                                 BinaryReader reader = new BinaryReader(strm);
                                 byte[] data = reader.ReadBytes((int)bytes);
                                 MemoryStream stream = new MemoryStream(data);
-                                BitmapDecoder bdcr = BitmapDecoder.Create((System.IO.Stream)stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
+                                BitmapDecoder bdcr = BitmapDecoder.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.None);
                                 WriteableBitmap writeableBitmap = new WriteableBitmap(bdcr.Frames.Single());
                                 if (img.layerKey == "DEM")
                                 {
@@ -374,9 +374,9 @@ namespace PELLERIX.Maps
         /// </summary>
         public void CheckGarbage(bool force)
         {
-            if (!(force || ((DateTime.Now.Ticks - GarbageCollector) > 100000000L)))
+            if (!(force || ((DateTime.Now.Ticks - lastGarbageCheck) > 100000000L)))
                 return;
-            GarbageCollector = DateTime.Now.Ticks;
+            lastGarbageCheck = DateTime.Now.Ticks;
             downloadQueueMutex.WaitOne();
             List<ulong> deleteKeys = new List<ulong>();
             //cut huge amounts of memory usage
@@ -391,7 +391,6 @@ namespace PELLERIX.Maps
             }
             foreach (ulong k in deleteKeys)
             {
-                ImageTile t = imageCache[k];
                 imageCache.Remove(k);
             }
             //cut download queue from done elements (wich are only in the queue to keep the mem cache up-to-date)

@@ -56,7 +56,7 @@ namespace PELLERIX.Maps
 
         public bool UseSession
         {
-            get { return ParentMap == null ? false : (bool)(ParentMap.UseSession); }
+            get { return ParentMap == null ? false : ParentMap.UseSession; }
             set { }
         }
 
@@ -155,7 +155,7 @@ namespace PELLERIX.Maps
             {
                 x = 0; y = 0; w = 256; h = 256;
                 int step=256;
-                int level = (int)(handle.getLevel() )- n;
+                int level = handle.getLevel() - n;
                 // The clamp stops the walk at level 1, so w and h show how many levels were
                 // actually climbed.
                 if (level < 1) level = 1;
@@ -164,8 +164,7 @@ namespace PELLERIX.Maps
 
                 while (handlePart.getLevel() > level)
                 {
-                    byte h0 = handlePart.getNum();
-                    handles.Add(h0);
+                    handles.Add(handlePart.getNum());
                     handlePart = handlePart.getParent();
                 }
 
@@ -174,20 +173,19 @@ namespace PELLERIX.Maps
                     var part = handles[i];
                     // Each level down halves the step: 128, 64, 32 and so on.
                     step = step >> 1;
-                    int step0 = step;
                     switch (part)
                     {
                         case 0: 
                             break;
                         case 1: 
-                            x += step0;
+                            x += step;
                             break;
                         case 2: 
-                            y += step0;
+                            y += step;
                             break;
                         case 3:
-                            x += step0;
-                            y += step0;
+                            x += step;
+                            y += step;
                             break;
                     }
                     w = step;
@@ -208,10 +206,10 @@ namespace PELLERIX.Maps
             var tile = imageCache.getImage(hnd.getUInt(), false);
             if (tile != null)
             {
-                Box2D box1 = QuadTile64.getBBox(quadBox, hnd);
+                Box2D box = QuadTile64.getBBox(quadBox, hnd);
                 // Flips y so north is up on the canvas, and adds 1/256 of a tile to width and
                 // height to hide seams between tiles.
-                System.Windows.Rect rect = new System.Windows.Rect(box1.XMin + 180, -box1.YMin - box1.Height + 180, box1.Width + box1.Width / 256, box1.Height + box1.Height / 256);
+                System.Windows.Rect rect = new System.Windows.Rect(box.XMin + 180, -box.YMin - box.Height + 180, box.Width + box.Width / 256, box.Height + box.Height / 256);
 
                 if (tile.InQueue || tile.noTile || tile.Image == null)
                 {
