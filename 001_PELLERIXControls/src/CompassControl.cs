@@ -63,7 +63,7 @@ namespace PELLERIX.Controls
         /// Writes the final target into Heading as its base value, so the rose stays at the target
         /// after the animation is removed.
         /// </summary>
-        private void HeadingAnimation_Completed(object? sender, EventArgs e)
+        private void HeadingAnimation_Completed(object sender, EventArgs e)
         {
             Heading = HeadingAnimated;
         }

@@ -239,7 +239,7 @@ public class Indicator : ContentControl
         }
     }
 
-    private void timerEvent(object? sender, EventArgs e)
+    private void timerEvent(object sender, EventArgs e)
     {
         // Without a Config, neither the timer nor Indicate changes the lamp. It then follows only
         // IsOn, WarningLight and Mode as set directly.

@@ -7,7 +7,6 @@ using System;
 using PELLERIX.Common;
 using System.Xml.Schema;
 using WMGeo;
-using System.Windows.Shapes;
 using System.Collections.Specialized;
 using GeoJSON.Net.Feature;
 
