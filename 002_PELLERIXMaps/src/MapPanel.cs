@@ -128,7 +128,7 @@ namespace PELLERIX.Maps
             x = 0; y = 0;
             switch (handle.getNum())
             {
-                case 0: x = 0; x = 0; break;
+                case 0: x = 0; y = 0; break;
                 case 1: x = 128; y = 0; break;
                 case 2: x = 0; y = 128; break;
                 case 3: x = 128; y = 128; break;
